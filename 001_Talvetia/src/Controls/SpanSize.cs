@@ -1,0 +1,9 @@
+using System;
+namespace TalveTia.Controls
+{
+    public enum SpanSize
+    {
+        Single, Double, Quad
+
+    }
+}

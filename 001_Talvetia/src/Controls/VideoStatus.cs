@@ -1,0 +1,9 @@
+namespace TalveTia.Controls
+{
+    public enum VideoStatus
+    {
+        NotReady,
+        Playing,
+        Paused
+    }
+}

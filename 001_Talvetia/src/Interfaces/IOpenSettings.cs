@@ -1,0 +1,7 @@
+namespace TalveTia.Interfaces
+{
+    public interface IOpenSettings
+    {
+        void OpenSettings();
+    }
+}

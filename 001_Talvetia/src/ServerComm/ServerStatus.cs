@@ -1,0 +1,9 @@
+namespace TalveTia.ServerComm
+{
+    public enum ServerStatus
+    {
+        OK,
+        Unauthorized,
+        Error
+    }
+}

@@ -1,0 +1,83 @@
+namespace __XamlGeneratedCode__ {
+    using Xamarin.Forms;
+    using Xamarin.Forms.Internals;
+    using TalveTia.Converters;
+    using TalveTia.DataTemplates;
+    
+    
+    public partial class __Type6e3f8428770a41ab9a80a52425abbd27 : global::Xamarin.Forms.ResourceDictionary {
+        
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
+        private void InitializeComponent() {
+            ControlTemplate productBigTemplate = new ControlTemplate();
+            ((IDataTemplate)productBigTemplate).LoadTemplate = new ProductBigTemplateLoader {
+                parentValues = new object[] { productBigTemplate, this },
+                root = this,
+            }.LoadDataTemplate;
+            this.Add("productBigTemplate", productBigTemplate);
+
+            ControlTemplate productMediumTemplate = new ControlTemplate();
+            ((IDataTemplate)productMediumTemplate).LoadTemplate = new ProductMediumTemplateLoader {
+                parentValues = new object[] { productMediumTemplate, this },
+                root = this,
+            }.LoadDataTemplate;
+            this.Add("productMediumTemplate", productMediumTemplate);
+
+            ControlTemplate productSmallTemplate = new ControlTemplate();
+            ((IDataTemplate)productSmallTemplate).LoadTemplate = new ProductSmallTemplateLoader {
+                parentValues = new object[] { productSmallTemplate, this },
+                root = this,
+            }.LoadDataTemplate;
+            this.Add("productSmallTemplate", productSmallTemplate);
+
+            ControlTemplate productEshopBigTemplate = new ControlTemplate();
+            ((IDataTemplate)productEshopBigTemplate).LoadTemplate = new ProductEshopBigTemplateLoader {
+                parentValues = new object[] { productEshopBigTemplate, this },
+                root = this,
+            }.LoadDataTemplate;
+            this.Add("productEshopBigTemplate", productEshopBigTemplate);
+
+            ControlTemplate productEshopMediumTemplate = new ControlTemplate();
+            ((IDataTemplate)productEshopMediumTemplate).LoadTemplate = new ProductEshopMediumTemplateLoader {
+                parentValues = new object[] { productEshopMediumTemplate, this },
+                root = this,
+            }.LoadDataTemplate;
+            this.Add("productEshopMediumTemplate", productEshopMediumTemplate);
+
+            ControlTemplate productEshopSmallTemplate = new ControlTemplate();
+            ((IDataTemplate)productEshopSmallTemplate).LoadTemplate = new ProductEshopSmallTemplateLoader {
+                parentValues = new object[] { productEshopSmallTemplate, this },
+                root = this,
+            }.LoadDataTemplate;
+            this.Add("productEshopSmallTemplate", productEshopSmallTemplate);
+
+            ControlTemplateConverter resource1 = new ControlTemplateConverter();
+            resource1.ProductBigTemplate = productBigTemplate;
+            resource1.ProductMediumTemplate = productMediumTemplate;
+            resource1.ProductSmallTemplate = productSmallTemplate;
+            resource1.ProductEshopBigTemplate = productEshopBigTemplate;
+            resource1.ProductEshopMediumTemplate = productEshopMediumTemplate;
+            resource1.ProductEshopSmallTemplate = productEshopSmallTemplate;
+            this.Add("cnvControlTemplate", resource1);
+
+            DataTemplate singleCell = new DataTemplate();
+            ((IDataTemplate)singleCell).LoadTemplate = new SingleCellLoader {
+                parentValues = new object[] { singleCell, this },
+                root = this,
+            }.LoadDataTemplate;
+            this.Add("singleCell", singleCell);
+
+            DataTemplate doubleCell = new DataTemplate();
+            ((IDataTemplate)doubleCell).LoadTemplate = new DoubleCellLoader {
+                parentValues = new object[] { doubleCell, this },
+                root = this,
+            }.LoadDataTemplate;
+            this.Add("doubleCell", doubleCell);
+
+            ProductTemplateSelector resource2 = new ProductTemplateSelector();
+            resource2.SingleViewCell = singleCell;
+            resource2.DoubleViewCell = doubleCell;
+            this.Add("productTemplateSelector", resource2);
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using Xamarin.Forms;
+using FFImageLoading.Forms;
+
+
+namespace TalveTia.Controls.ProductCells
+{
+	class ProductCellSingle : ProductCellBase
+	{
+		public ProductCellSingle(double PageWidth) : base(PageWidth)
+		{
+		}
+
+		protected override void GenerateLayout()
+		{
+			base.GenerateLayout();
+
+			HeightRequest = PageWidth / 1.8;
+
+			CachedImage image = new CachedImage() { BackgroundColor = Color.White, DownsampleHeight = 256, Aspect = Aspect.AspectFill, Margin = BORDER_MARGIN, BindingContext = this };
+			image.SetBinding(CachedImage.SourceProperty, "Product.Product.ImageUrl");
+
+			Children.Add(image, new Rectangle(0, 0, 1 , 0.56), AbsoluteLayoutFlags.All);
+
+			StackLayout stack = new StackLayout()
+			{
+				BackgroundColor = Color.White,
+				Orientation = StackOrientation.Vertical,
+				Padding = 4,
+				Margin = new Thickness(BORDER_MARGIN, 0, BORDER_MARGIN, BORDER_MARGIN),
+				Spacing = 0
+			};
+
+			Label name = new Label()
+			{
+				FontFamily = (string)(App.Current.Resources["BoldFont"] as OnPlatform<string>),
+				TextColor = Color.Black,
+				FontSize = 14,
+				LineBreakMode = LineBreakMode.TailTruncation,
+				VerticalTextAlignment = TextAlignment.Start,
+				BindingContext = this
+			};
+
+			name.SetBinding(Label.TextProperty, "Product.Product.Name");
+
+			stack.Children.Add(name);
+
+			StackLayout buttonLayout = new StackLayout()
+			{
+				Padding = 0,
+				Spacing = 4,
+				Orientation = StackOrientation.Horizontal
+			};
+			
+			stack.Children.Add(buttonLayout);
+
+			Children.Add(stack, new Rectangle(0, 1, 1, 0.44), AbsoluteLayoutFlags.All);
+		}
+	}
+}
