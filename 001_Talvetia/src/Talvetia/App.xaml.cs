@@ -6,7 +6,8 @@ using Xamarin.Essentials;
 using TalveTia.Interfaces;
 using TalveTia.ViewModels;
 using TalveTia.Views;
-using TalveTia.Models.MenuItems;
+using TalveTia.Utils;
+using Xamarin.Forms;
 
 namespace TalveTia
 {
@@ -34,7 +35,10 @@ namespace TalveTia
 
             var geoLocationManager = Container.Resolve<IGeolocationManager>();
 
-            if (geoLocationManager.CurrentLocation == null)
+            if (!Preferences.Get(SKIP_TUTORIAL_KEY, false))
+            {
+                await NavigationService.NavigateAsync("TutorialsPage");
+            } else if (geoLocationManager.CurrentLocation == null)
             {
                await NavigationService.NavigateAsync("LocateUserPage");
             } else
@@ -43,6 +47,29 @@ namespace TalveTia
             }
 
            
+        }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterSingleton<IGeolocationManager, GeolocationManager>();
+            containerRegistry.RegisterSingleton<IDataManager, FileManager>();
+            containerRegistry.RegisterInstance<IAdManager>(AdManager.Instance);
+            if (DependencyService.Get<IOpenSettings>() is IOpenSettings openSettings) // from the platform head
+                containerRegistry.RegisterInstance(openSettings);
+            containerRegistry.RegisterForNavigation<NavigationPage>();
+            containerRegistry.RegisterForNavigation<MainPage>();
+            containerRegistry.RegisterForNavigation<ProductsPage>();
+            containerRegistry.RegisterForNavigation<DetailPage>();
+            containerRegistry.RegisterForNavigation<ProducerDetailPage>();
+            containerRegistry.RegisterForNavigation<ProducersMapPage>();
+            containerRegistry.RegisterForNavigation<LocateUserPage>();
+            containerRegistry.RegisterForNavigation<SearchPage>();
+            containerRegistry.RegisterForNavigation<FavouritesPage>();
+            containerRegistry.RegisterForNavigation<EventsPage>();
+            containerRegistry.RegisterForNavigation<ProjectPage>();
+            containerRegistry.RegisterForNavigation<ContactsPage>();
+            containerRegistry.RegisterForNavigation<WebViewPage>();
+            containerRegistry.RegisterForNavigation<TutorialsPage>();
         }
 
         protected override void OnSleep()

@@ -5,6 +5,44 @@ namespace TalveTia.Droid {
     
     public partial class Resource {
         
+        public partial class Id {
+            
+            // aapt resource value: 0x7f080000
+            public const int addressLayout = 2131230720;
+            
+            // aapt resource value: 0x7f080001
+            public const int subTextView = 2131230721;
+            
+            // aapt resource value: 0x7f080002
+            public const int telephoneLayout = 2131230722;
+            
+            // aapt resource value: 0x7f080003
+            public const int telephoneTextView = 2131230723;
+            
+            // aapt resource value: 0x7f080004
+            public const int titoloTextView = 2131230724;
+            
+            static Id() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Id() {
+            }
+        }
+        
+        public partial class Layout {
+            
+            // aapt resource value: 0x7f0c0000
+            public const int infowindow = 2131492864;
+            
+            static Layout() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Layout() {
+            }
+        }
+        
         public partial class Styleable {
             
             static Styleable() {

@@ -16,7 +16,7 @@ namespace __XamlGeneratedCode__
             internal object LoadDataTemplate()
             {
                 var root = new AbsoluteLayout();
-                root.SetBinding(BindableObject.BindingContextProperty, new Binding("BindingContext", source: RelativeBindingSource.Self));
+                root.SetBinding(BindableObject.BindingContextProperty, new Binding("BindingContext", source: RelativeBindingSource.TemplatedParent));
                 root.HeightRequest = (double)((IMarkupExtension)new CellHeightExtension { Text = "1" }).ProvideValue(null);
                 root.BackgroundColor = Color.FromRgb(233, 233, 237);
                 root.Margin = new Thickness(6, 4);

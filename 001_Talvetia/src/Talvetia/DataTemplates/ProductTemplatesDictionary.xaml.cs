@@ -5,7 +5,7 @@ using TalveTia.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace TalveTia.DataTemplates {
+namespace __XamlGeneratedCode__ {
     public partial class __Type6e3f8428770a41ab9a80a52425abbd27 : global::Xamarin.Forms.ResourceDictionary {
 
         private object LoadProductCardTemplate()

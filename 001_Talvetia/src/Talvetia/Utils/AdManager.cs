@@ -11,6 +11,7 @@ namespace TalveTia.Utils
     public class AdManager : IAdManager
     {
         public static AdManager Instance { get; } = new AdManager();
+        public const string AD_SERVICE_URL_KEY = "AdServiceUrl";
 
         private List<Ad> _ads { get; set; }
         private Ad _currentBannerAd = null;
@@ -37,7 +38,7 @@ namespace TalveTia.Utils
             {
                 using (var httpClient = new HttpClient())
                 {
-                    string url = "https://app.example/wp-json/wp/v2/ad-banner/valid-list";
+                    string url = Xamarin.Essentials.Preferences.Get(AD_SERVICE_URL_KEY, "https://app.example/wp-json/wp/v2/ad-banner/valid-list");
                     url += "?regione=" + (region ?? "null");
                     url += "&provincia=" + (province ?? "null");
                     var response = await httpClient.GetAsync(url);

@@ -20,6 +20,15 @@ namespace TalveTia.Utils
 
         public GeolocationManager()
         {
+            if (Preferences.ContainsKey(C_LATITUDE_KEY) && Preferences.ContainsKey(C_LONGITUDE_KEY))
+                _currentLocation = new Location
+                {
+                    Latitude = Preferences.Get(C_LATITUDE_KEY, 0d),
+                    Longitude = Preferences.Get(C_LONGITUDE_KEY, 0d),
+                    City = Preferences.Get(C_CITY, null),
+                    Province = Preferences.Get(C_PROVINCE, null),
+                    Region = Preferences.Get(C_REGION, null)
+                };
         }
 
         public event Action<Location> CurrentLocationChanged;
@@ -67,6 +76,8 @@ namespace TalveTia.Utils
             Preferences.Set(C_LATITUDE_KEY, CurrentLocation.Latitude);
             Preferences.Set(C_LONGITUDE_KEY, CurrentLocation.Longitude);
             Preferences.Set(C_CITY, CurrentLocation.City);
+            Preferences.Set(C_PROVINCE, CurrentLocation.Province);
+            Preferences.Set(C_REGION, CurrentLocation.Region);
         }
 
         public async Task FindLocationAsync()

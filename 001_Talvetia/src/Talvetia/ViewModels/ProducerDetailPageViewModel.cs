@@ -69,7 +69,7 @@ namespace TalveTia.ViewModels
 
         public override async void OnNavigatingTo(INavigationParameters parameters)
         {
-            base.OnNavigatedTo(parameters);
+            base.OnNavigatingTo(parameters);
             if (parameters.TryGetValue("xamlParam", out object xamlObj))
             {
                 // get producer on producer page!

@@ -6,11 +6,6 @@ namespace TalveTia.Views
 {
     public partial class DetailPage : BaseContentPage
     {
-        public DetailPage()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreatePinTemplate()
         {
             return new DataTemplate(() =>

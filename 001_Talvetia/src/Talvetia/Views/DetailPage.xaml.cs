@@ -12,6 +12,10 @@ namespace TalveTia.Views
 {
 	public partial class DetailPage : global::TalveTia.Controls.BaseContentPage
 	{
+		private DetailPage page;
+		private CachedImage productHeaderImage;
+		private ProductsListView list;
+
 		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
 		private void InitializeComponent()
 		{
@@ -409,14 +413,13 @@ namespace TalveTia.Views
 			productsList.SetBinding(VisualElement.IsVisibleProperty, new Binding("SelectedTab", converter: (IValueConverter)FindResource("stringComparer"), converterParameter: "1"));
 			productsList.HeaderTemplate = new DataTemplate(() =>
 			{
-				var filters = new StackLayout
+				// the producer card: Views/DetailPage.xaml
+				using (var reader = new System.IO.StreamReader(typeof(DetailPage).Assembly.GetManifestResourceStream("Views/DetailPage.xaml")))
 				{
-					StyleId = "filters",
-					HorizontalOptions = LayoutOptions.CenterAndExpand,
-					VerticalOptions = LayoutOptions.CenterAndExpand,
-					HeightRequest = 100
-				};
-				return filters;
+					var producerCard = new ContentView().LoadFromXaml(reader.ReadToEnd());
+					producerCard.FindByName<CustomMap>("producerMap").ItemTemplate = CreatePinTemplate();
+					return producerCard;
+				}
 			});
 			root.Children.Add(productsList);
 

@@ -15,7 +15,6 @@ using Xamarin.Forms.GoogleMaps.Android;
 using Xamarin.Forms.Platform.Android;
 using Point = Android.Graphics.Point;
 using View = Android.Views.View;
-using TalveTia.Chatbot;
 using Xamarin.Essentials;
 using Map = Xamarin.Forms.GoogleMaps.Map;
 using Plugin.CurrentActivity;

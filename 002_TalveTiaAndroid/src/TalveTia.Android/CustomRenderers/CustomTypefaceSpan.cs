@@ -5,12 +5,12 @@ using TalveTia.Droid;
 
 namespace TalveTia.Droid.CustomRenderers
 {
-   internal class CustomTypefaceSpan : Java.Lang.Object
+   internal class CustomTypefaceSpan : TypefaceSpan
     {
         private string fontFamily;
         private object p;
 
-        public CustomTypefaceSpan(string fontFamily, object p)
+        public CustomTypefaceSpan(string fontFamily, object p) : base(fontFamily)
         {
             this.fontFamily = fontFamily;
             this.p = p;

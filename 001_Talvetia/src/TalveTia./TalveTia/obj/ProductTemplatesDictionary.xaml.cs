@@ -10,42 +10,39 @@ namespace __XamlGeneratedCode__ {
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private void InitializeComponent() {
             ControlTemplate productBigTemplate = new ControlTemplate();
-            ((IDataTemplate)productBigTemplate).LoadTemplate = new ProductBigTemplateLoader {
+            ((IDataTemplate)productBigTemplate).LoadTemplate = new f {
                 parentValues = new object[] { productBigTemplate, this },
                 root = this,
             }.LoadDataTemplate;
             this.Add("productBigTemplate", productBigTemplate);
 
             ControlTemplate productMediumTemplate = new ControlTemplate();
-            ((IDataTemplate)productMediumTemplate).LoadTemplate = new ProductMediumTemplateLoader {
+            ((IDataTemplate)productMediumTemplate).LoadTemplate = new g {
                 parentValues = new object[] { productMediumTemplate, this },
                 root = this,
             }.LoadDataTemplate;
             this.Add("productMediumTemplate", productMediumTemplate);
 
             ControlTemplate productSmallTemplate = new ControlTemplate();
-            ((IDataTemplate)productSmallTemplate).LoadTemplate = new ProductSmallTemplateLoader {
+            ((IDataTemplate)productSmallTemplate).LoadTemplate = new h {
                 parentValues = new object[] { productSmallTemplate, this },
                 root = this,
             }.LoadDataTemplate;
             this.Add("productSmallTemplate", productSmallTemplate);
 
             ControlTemplate productEshopBigTemplate = new ControlTemplate();
-            ((IDataTemplate)productEshopBigTemplate).LoadTemplate = new ProductEshopBigTemplateLoader {
-                parentValues = new object[] { productEshopBigTemplate, this },
-                root = this,
-            }.LoadDataTemplate;
+            ((IDataTemplate)productEshopBigTemplate).LoadTemplate = LoadProductCardTemplate;
             this.Add("productEshopBigTemplate", productEshopBigTemplate);
 
             ControlTemplate productEshopMediumTemplate = new ControlTemplate();
-            ((IDataTemplate)productEshopMediumTemplate).LoadTemplate = new ProductEshopMediumTemplateLoader {
+            ((IDataTemplate)productEshopMediumTemplate).LoadTemplate = new ProductCardTemplate {
                 parentValues = new object[] { productEshopMediumTemplate, this },
                 root = this,
             }.LoadDataTemplate;
             this.Add("productEshopMediumTemplate", productEshopMediumTemplate);
 
             ControlTemplate productEshopSmallTemplate = new ControlTemplate();
-            ((IDataTemplate)productEshopSmallTemplate).LoadTemplate = new ProductEshopSmallTemplateLoader {
+            ((IDataTemplate)productEshopSmallTemplate).LoadTemplate = new k {
                 parentValues = new object[] { productEshopSmallTemplate, this },
                 root = this,
             }.LoadDataTemplate;
@@ -61,17 +58,11 @@ namespace __XamlGeneratedCode__ {
             this.Add("cnvControlTemplate", resource1);
 
             DataTemplate singleCell = new DataTemplate();
-            ((IDataTemplate)singleCell).LoadTemplate = new SingleCellLoader {
-                parentValues = new object[] { singleCell, this },
-                root = this,
-            }.LoadDataTemplate;
+            ((IDataTemplate)singleCell).LoadTemplate = LoadSingleProductCell;
             this.Add("singleCell", singleCell);
 
             DataTemplate doubleCell = new DataTemplate();
-            ((IDataTemplate)doubleCell).LoadTemplate = new DoubleCellLoader {
-                parentValues = new object[] { doubleCell, this },
-                root = this,
-            }.LoadDataTemplate;
+            ((IDataTemplate)doubleCell).LoadTemplate = LoadProductPairCell;
             this.Add("doubleCell", doubleCell);
 
             ProductTemplateSelector resource2 = new ProductTemplateSelector();

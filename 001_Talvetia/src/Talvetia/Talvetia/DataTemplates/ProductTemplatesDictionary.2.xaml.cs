@@ -16,7 +16,7 @@ namespace __XamlGeneratedCode__
                 var imageSourceConverter = new FFImageLoading.Forms.ImageSourceConverter();
 
                 var cell = new AbsoluteLayout();
-                cell.SetBinding(BindableObject.BindingContextProperty, new Binding("BindingContext", source: RelativeBindingSource.Self));
+                cell.SetBinding(BindableObject.BindingContextProperty, new Binding("BindingContext", source: RelativeBindingSource.TemplatedParent));
                 cell.HeightRequest = (double)((IMarkupExtension)new CellHeightExtension { Text = "1" }).ProvideValue(null);
                 cell.Margin = new Thickness(0);
                 cell.BackgroundColor = Color.White;

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace TalveTia.Controls
+{
+    public class SimpleViewCell : ViewCell
+    {
+    }
+}
