@@ -52,11 +52,13 @@ namespace TalveTia.Device
             _ui.Invoke(() =>
             {
                 _activity = (global::Android.App.Activity)Activator.CreateInstance(type);
-                type.GetMethod("OnCreate", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-                    .Invoke(_activity, new object[] { null });
+                Call("OnCreate", (object)null);
             });
             return Idle();
         }
+
+        private void Call(string method, params object[] arguments) => _activity.GetType()
+            .GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(_activity, arguments);
 
         /// <summary>Runs one input line; returns the screen once the app is idle.</summary>
         public string Send(string line)
@@ -75,7 +77,7 @@ namespace TalveTia.Device
                 case "gps":
                     DeviceHost.Gps = arg == "off" ? ((double, double)?)null : (Number(arg, 0), Number(arg, 1));
                     break;
-                case "sleep": _ui.Invoke(() => Application.Current.SendSleep()); break;
+                case "sleep": _ui.Invoke(() => Call("OnPause")); break;
                 default: return "unknown command: " + line + "\n";
             }
             return Idle();

@@ -1,5 +1,6 @@
 // Stand-in for SkiaSharp.Views.Forms: SKCanvasView paints through the real SkiaSharp on an offscreen surface of the
-// view's size (its own, else its parent's) whenever InvalidateSurface is called; Snapshot keeps the last picture.
+// view's size (its size request, else its parents', else its laid-out size) when shown and on InvalidateSurface;
+// Snapshot keeps the last picture.
 using System;
 using SkiaSharp;
 using Xamarin.Forms;
@@ -21,25 +22,42 @@ namespace SkiaSharp.Views.Forms
 
     public class SKCanvasView : View
     {
-        public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface;
+        private EventHandler<SKPaintSurfaceEventArgs> _paintSurface;
+
+        // A view on screen is painted as soon as it has a painter (and again when it moves to another parent).
+        public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface
+        {
+            add
+            {
+                _paintSurface += value;
+                if (Parent != null) InvalidateSurface();
+            }
+            remove => _paintSurface -= value;
+        }
 
         public SKSize CanvasSize { get; private set; }
 
         // The picture painted last (the device and tests look at it).
         public SKImage Snapshot { get; private set; }
 
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            if (Parent != null && _paintSurface != null) InvalidateSurface();
+        }
+
         public void InvalidateSurface()
         {
-            double Size(Func<VisualElement, double> actual, Func<VisualElement, double> request)
+            double Size(Func<VisualElement, double> request, double actual)
             {
                 for (var e = (Element)this; e != null; e = e.Parent)
-                    if (e is VisualElement v && (actual(v) > 0 || request(v) > 0)) return actual(v) > 0 ? actual(v) : request(v);
-                return 1;
+                    if (e is VisualElement v && request(v) > 0) return request(v);
+                return actual > 0 ? actual : 1;
             }
-            var info = new SKImageInfo((int)Math.Ceiling(Size(v => v.Width, v => v.WidthRequest)), (int)Math.Ceiling(Size(v => v.Height, v => v.HeightRequest)));
+            var info = new SKImageInfo((int)Math.Ceiling(Size(v => v.WidthRequest, Width)), (int)Math.Ceiling(Size(v => v.HeightRequest, Height)));
             CanvasSize = new SKSize(info.Width, info.Height);
             using var surface = SKSurface.Create(info);
-            PaintSurface?.Invoke(this, new SKPaintSurfaceEventArgs(surface, info));
+            _paintSurface?.Invoke(this, new SKPaintSurfaceEventArgs(surface, info));
             Snapshot?.Dispose();
             Snapshot = surface.Snapshot();
         }

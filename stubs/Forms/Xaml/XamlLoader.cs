@@ -292,7 +292,7 @@ namespace Xamarin.Forms.Xaml
         {
             try
             {
-                if (value is BindingBase binding && !m.Type.IsAssignableFrom(typeof(BindingBase)))
+                if (value is BindingBase binding && (m.Bindable != null || !m.Type.IsAssignableFrom(typeof(BindingBase))) && !typeof(BindingBase).IsAssignableFrom(m.Type))
                 {
                     if (m.Bindable == null || !(obj is BindableObject bo)) throw Error($"Cannot bind {m.Name}: not a bindable property", info);
                     bo.SetBinding(m.Bindable, binding);
