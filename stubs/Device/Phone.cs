@@ -32,6 +32,7 @@ namespace TalveTia.Device
         public Phone(string dataDirectory)
         {
             DeviceHost.DataDirectory = dataDirectory;
+            DeviceHost.Opened.Clear();
             DeviceHost.Alert = (title, message, buttons) =>
             {
                 var answer = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
