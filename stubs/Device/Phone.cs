@@ -33,6 +33,7 @@ namespace TalveTia.Device
         {
             DeviceHost.DataDirectory = dataDirectory;
             DeviceHost.Opened.Clear();
+            DeviceHost.Gps = null; // a phone starts with its GPS off
             DeviceHost.Alert = (title, message, buttons) =>
             {
                 var answer = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);

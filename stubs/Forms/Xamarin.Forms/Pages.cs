@@ -249,6 +249,9 @@ namespace Xamarin.Forms
             new[] { IsPresented ? _master : null, _detail }.Where(p => p != null).ToArray();
 
         internal override Page ShownChild => _detail;
+
+        // The back button goes to the detail (its navigation stack pops).
+        protected override bool OnBackButtonPressed() => _detail?.SendBackButtonPressed() == true;
     }
 
     public class Application : Element, IResourcesProvider
