@@ -122,6 +122,7 @@ namespace TalveTia.Device
             }
             if (_alert is var (title, message, buttons, answer))
             {
+                _shown.Clear(); // an alert takes every tap until it is answered
                 text.AppendLine($"alert: {title}");
                 text.AppendLine("  " + message);
                 foreach (var button in buttons)
