@@ -114,6 +114,7 @@ namespace TalveTia.Device
                 }
                 Print(app.MainPage, 0, text);
             }
+            if (_infoWindow is var (shownOn, _, _) && !Visible<Map>(app.MainPage).Contains(shownOn)) _infoWindow = null; // its map left the screen
             if (_infoWindow is var (map, pin, window) && window != null)
             {
                 text.AppendLine("info window:");
@@ -246,6 +247,13 @@ namespace TalveTia.Device
                 if (current is Cell cell && cell.Parent is ListView list)
                 {
                     return () => list.NotifyRowTapped(list.Cells.ToList().IndexOf(cell), cell);
+                }
+                if (current is VisualElement { InputTransparent: true } && current.Parent != null)
+                {
+                    // an input-transparent view passes the tap to the nearest view under it that takes taps
+                    var under = current.Parent.LogicalChildren.TakeWhile(c => c != current).OfType<View>()
+                        .LastOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+                    if (under != null) return () => under.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(under);
                 }
             }
             return null;

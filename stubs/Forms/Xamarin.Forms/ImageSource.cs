@@ -11,6 +11,8 @@ namespace Xamarin.Forms
 
         public static implicit operator ImageSource(string source) =>
             source == null ? null : Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file" ? FromUri(uri) : FromFile(source);
+
+        public static implicit operator ImageSource(Uri uri) => FromUri(uri);
     }
 
     public sealed class FileImageSource : ImageSource

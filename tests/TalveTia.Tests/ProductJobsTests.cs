@@ -1,0 +1,164 @@
+using System.IO;
+using System.Linq;
+using TalveTia.Device;
+using Xamarin.Forms.Internals;
+using Xunit;
+
+namespace TalveTia.Tests
+{
+    // Issue 6: the products page, card actions, product and producer details, sharing, favourites and banner ads.
+    public class ProductJobsTests
+    {
+        // The names appear on the screen in this order.
+        private static void InOrder(string screen, params string[] names) =>
+            Assert.Equal(names, names.OrderBy(n => screen.IndexOf(n)).ToArray());
+
+        [Fact]
+        public void ProductsPageSortsAndFiltersByCategory()
+        {
+            var phone = Phones.Located();
+            var screen = phone.Start();
+            Assert.Contains("Lo trovi a 0.1 Km", screen);
+            Assert.Contains("€ 18,50", screen);
+            Assert.Contains("€ 14,80", screen);
+            InOrder(screen, "FRICO", "MONTASIO", "MELE", "PROSCIUTTO", "RADICCHIO", "MIELE", "PROSECCO", "RABOSO");
+            InOrder(phone.Send("tap SCONTO"), "RADICCHIO", "PROSECCO", "MONTASIO", "RABOSO", "FRICO");
+            InOrder(phone.Send("tap PREZZO"), "RADICCHIO", "MELE", "MIELE", "PROSECCO", "RABOSO", "FRICO", "MONTASIO", "PROSCIUTTO");
+            phone.Send("tap filters");
+            screen = phone.Send("tap VINO");
+            Assert.Contains("PROSECCO", screen);
+            Assert.DoesNotContain("MONTASIO", screen);
+            phone.Send("tap filters");
+            screen = phone.Send("tap OFFERTE");
+            Assert.Contains("MONTASIO", screen);
+            Assert.DoesNotContain("FRICO", screen);
+            Assert.DoesNotContain("offers_header", screen);
+            phone.Send("tap filters");
+            screen = phone.Send("tap TUTTI I PRODOTTI");
+            Assert.Contains("FRICO", screen);
+            screen = phone.Send("tap offers_header");
+            Assert.DoesNotContain("FRICO", screen);
+            Assert.DoesNotContain("offers_header", screen);
+            phone.Send("tap filters");
+            Assert.Contains("Nessun risulato trovato.", phone.Send("tap PREFERITI"));
+        }
+
+        [Fact]
+        public void CardActionsFavouriteCallNavigateAndBuy()
+        {
+            var phone = Phones.Located();
+            phone.Start();
+            phone.Send("tap filters");
+            Assert.DoesNotContain("carrello", phone.Send("tap FORMAGGI"));
+            phone.Send("tap filters");
+            phone.Send("tap VINO");
+            Assert.Contains("preferred_rgb", phone.Send("tap preferred_bw"));
+            phone.Send("tap call");
+            phone.Send("tap Naviga");
+            phone.Send("tap Compra");
+            Assert.Equal(new[] { "uri: tel:+39 0422 000002", "map: 45.6669, 12.243 Cantina del Piave", "uri: https://cantinadelpiave.example/shop" }, phone.Opened);
+            var screen = new Phone(DeviceHost.DataDirectory).Start();
+            Assert.Equal(1, screen.Split('\n').Count(l => l.Contains("preferred_rgb")));
+        }
+
+        [Fact]
+        public void ProductDetailShowsTheProductAndItsProducer()
+        {
+            var phone = Phones.Located();
+            phone.Start();
+            var screen = phone.Send("tap MONTASIO");
+            foreach (var shown in new[] { "montasio.jpg", "-20", "MONTASIO STAGIONATO", "Lo trovi a 0.1 Km", "€ 18,50", "€ 14,80", "Montasio stagionato 12 mesi.", "Chiama", "Naviga" })
+                Assert.Contains(shown, screen);
+            screen = phone.Send("tap PRODUTTORE");
+            foreach (var shown in new[] { "LATTERIA FRIULANA", "Formaggi di latte crudo dei nostri pascoli.", "(pin: Latteria Friulana)", "[(image: share)]", "Da noi puoi trovare:", "FRICO CROCCANTE" })
+                Assert.Contains(shown, screen);
+            Assert.DoesNotContain("PROSECCO", screen);
+            Assert.Contains("preferred_rgb", phone.Send("tap preferred_b"));
+            phone.Send("tap facebook");
+            phone.Send("tap instagram");
+            Assert.Equal(new[] { "uri: https://www.facebook.com/latteriafriulana", "uri: https://www.instagram.com/latteriafriulana" }, phone.Opened);
+        }
+
+        [Fact]
+        public void ShareHandsTheProducersVCardToTheShareSheet()
+        {
+            var phone = Phones.Located();
+            phone.Start();
+            phone.Send("tap PROSECCO");
+            phone.Send("tap PRODUTTORE");
+            phone.Send("tap share");
+            var opened = Assert.Single(phone.Opened);
+            Assert.StartsWith("share: Cantina del Piave (", opened);
+            var path = opened.Substring(opened.IndexOf('(') + 1).TrimEnd(')');
+            Assert.Equal("cache", Path.GetFileName(Path.GetDirectoryName(path)));
+            var card = File.ReadAllText(path);
+            Assert.Contains("FN:Cantina del Piave", card);
+            Assert.Contains("CATEGORIES:vino,miele", card);
+            Assert.Contains("CLASS:PUBLIC", card);
+        }
+
+        [Fact]
+        public void ProducerDetailOpensFromTheMapsInfoWindow()
+        {
+            var phone = Phones.Located();
+            phone.Start();
+            phone.Send("menu");
+            phone.Send("tap MAPPA AZIENDE");
+            phone.Send("pin Orti del Sile");
+            var screen = phone.Send("tap Orti del Sile");
+            foreach (var shown in new[] { "ORTI DEL SILE", "Ortaggi di stagione coltivati a mano.", "(pin: Orti del Sile)", "RADICCHIO ROSSO" })
+                Assert.Contains(shown, screen);
+            Assert.DoesNotContain("info window", screen);
+            Assert.Contains("preferred_rgb", phone.Send("tap preferred_b"));
+            phone.Send("tap facebook");
+            phone.Send("tap share");
+            Assert.Equal("uri: https://www.facebook.com/ortidelsile", phone.Opened[0]);
+            Assert.StartsWith("share: Orti del Sile", phone.Opened[1]);
+            Assert.Contains("Radicchio rosso di Treviso.", phone.Send("tap RADICCHIO"));
+            Assert.Contains("ORTI DEL SILE", phone.Send("back"));
+        }
+
+        [Fact]
+        public void FavouritesPageListsProductsAndProducers()
+        {
+            var phone = Phones.Located();
+            phone.Start();
+            phone.Send("tap filters");
+            var screen = phone.Send("tap PREFERITI");
+            Assert.Contains("Nessun risulato trovato.", screen);
+            Assert.Contains("[toolbar: search]", screen);
+            phone.Send("tap filters");
+            phone.Send("tap TUTTI I PRODOTTI");
+            phone.Send("tap preferred_bw");
+            phone.Send("tap MONTASIO");
+            phone.Send("tap PRODUTTORE");
+            phone.Send("tap preferred_b");
+            phone.Send("back");
+            phone.Send("tap filters");
+            screen = phone.Send("tap PREFERITI");
+            Assert.Contains("RABOSO", screen);
+            Assert.DoesNotContain("MONTASIO", screen);
+            screen = phone.Send("tap PRODUTTORE");
+            Assert.Contains("MONTASIO", screen);
+            Assert.DoesNotContain("RABOSO", screen);
+            phone.Send("tap filters");
+            screen = phone.Send("tap MIELE");
+            Assert.Contains("ORDINA PER:", screen);
+            Assert.DoesNotContain("PROSECCO", screen);
+            phone.Send("tap filters");
+            phone.Send("tap PREFERITI");
+            Assert.Contains("Cerca su TalveTia", phone.Send("tap search"));
+        }
+
+        [Fact]
+        public void BannerAdChangesBetweenPagesAndOpensItsLink()
+        {
+            var phone = Phones.Located();
+            var first = phone.Start().Split('\n').Single(l => l.Contains("/ads/"));
+            var next = phone.Send("tap MIELE DI ACACIA").Split('\n').Single(l => l.Contains("/ads/"));
+            Assert.NotEqual(first, next);
+            phone.Send("tap /ads/");
+            Assert.StartsWith("uri: https://example.org/", Assert.Single(phone.Opened));
+        }
+    }
+}
