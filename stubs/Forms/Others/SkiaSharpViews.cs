@@ -1,6 +1,6 @@
 // Stand-in for SkiaSharp.Views.Forms: SKCanvasView paints through the real SkiaSharp on an offscreen surface of the
 // view's size (its size request, else its parents', else its laid-out size) when shown and on InvalidateSurface;
-// Snapshot keeps the last picture.
+// the view takes that size (its Bounds); Snapshot keeps the last picture.
 using System;
 using SkiaSharp;
 using Xamarin.Forms;
@@ -56,6 +56,8 @@ namespace SkiaSharp.Views.Forms
             }
             var info = new SKImageInfo((int)Math.Ceiling(Size(v => v.WidthRequest, Width)), (int)Math.Ceiling(Size(v => v.HeightRequest, Height)));
             CanvasSize = new SKSize(info.Width, info.Height);
+            SetValueCore(WidthProperty, (double)info.Width, Origin.Style); // laid out at the size it paints
+            SetValueCore(HeightProperty, (double)info.Height, Origin.Style);
             using var surface = SKSurface.Create(info);
             _paintSurface?.Invoke(this, new SKPaintSurfaceEventArgs(surface, info));
             Snapshot?.Dispose();

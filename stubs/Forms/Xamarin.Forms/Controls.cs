@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms: controls (Label with spans, Button, ImageButton, Image, BoxView, Entry,
-// ActivityIndicator, WebView), gestures, menu/toolbar items, behaviors and trigger actions. Taps run the commands.
+// ActivityIndicator, WebView), gestures, menu/toolbar items, behaviors, event triggers and trigger actions. Taps run the commands.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -350,5 +350,25 @@ namespace Xamarin.Forms
         protected TriggerAction() : base(typeof(T)) { }
         protected override void Invoke(object sender) => Invoke((T)sender);
         protected abstract void Invoke(T sender);
+    }
+
+    public abstract class TriggerBase : BindableObject
+    {
+        internal abstract void AttachTo(BindableObject bindable);
+    }
+
+    // Runs its actions on the view each time the view raises the named event.
+    [ContentProperty(nameof(Actions))]
+    public sealed class EventTrigger : TriggerBase
+    {
+        public string Event { get; set; }
+        public IList<TriggerAction> Actions { get; } = new List<TriggerAction>();
+
+        internal override void AttachTo(BindableObject bindable)
+        {
+            var e = bindable.GetType().GetEvent(Event);
+            EventHandler run = (s, a) => { foreach (var action in Actions) action.DoInvoke(bindable); };
+            e.AddEventHandler(bindable, Delegate.CreateDelegate(e.EventHandlerType, run.Target, run.Method));
+        }
     }
 }

@@ -192,6 +192,19 @@ namespace Xamarin.Forms
             }
         }
 
+        private ObservableCollection<TriggerBase> _triggers;
+
+        public IList<TriggerBase> Triggers
+        {
+            get
+            {
+                if (_triggers != null) return _triggers;
+                _triggers = new ObservableCollection<TriggerBase>();
+                _triggers.CollectionChanged += (s, e) => { foreach (TriggerBase t in e.NewItems ?? new TriggerBase[0]) t.AttachTo(this); };
+                return _triggers;
+            }
+        }
+
         // The user focuses the view (a tap into an entry).
         public bool Focus()
         {

@@ -79,6 +79,7 @@ namespace TalveTia.Controls
         void InvalidateGrid()
         {
             int row = 0, column = 0;
+            grid.Children.Clear();
             grid.RowDefinitions.Clear();
 
             if (HeaderTemplate is not null)
