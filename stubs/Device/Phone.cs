@@ -114,7 +114,7 @@ namespace TalveTia.Device
                 }
                 Print(app.MainPage, 0, text);
             }
-            if (_infoWindow is var (map, pin, window) && window != null)
+            if (_infoWindow is var (map, pin, window) && window != null && Visible<Map>(app.MainPage).Contains(map))
             {
                 text.AppendLine("info window:");
                 PrintNative(window, 1, text, () => map.SendInfoWindowClicked(pin));
@@ -163,7 +163,8 @@ namespace TalveTia.Device
                 case InputView entry:
                     var value = entry.GetType().GetProperty("Text")?.GetValue(entry) as string;
                     var placeholder = entry.GetType().GetProperty("Placeholder")?.GetValue(entry) as string;
-                    Show(text, depth, $"[entry: {(string.IsNullOrEmpty(value) ? placeholder : value)}]", value ?? placeholder, tap);
+                    value = string.IsNullOrEmpty(value) ? placeholder : value;
+                    Show(text, depth, $"[entry: {value}]", value, tap ?? (() => entry.Focus()));
                     return;
                 case Map map:
                     text.Append(' ', depth * 2).AppendLine("(map)");
@@ -269,7 +270,8 @@ namespace TalveTia.Device
 
         private void Type(string value)
         {
-            var entry = Visible<InputView>(Application.Current.MainPage).FirstOrDefault()
+            var titleView = NavigationPage.GetTitleView(Application.CurrentPageOf(Application.Current));
+            var entry = new Element[] { titleView, Application.Current.MainPage }.Where(e => e != null).SelectMany(Visible<InputView>).FirstOrDefault()
                 ?? throw new InvalidOperationException("no entry on the screen");
             entry.Focus();
             entry.GetType().GetProperty("Text").SetValue(entry, value);
@@ -285,7 +287,7 @@ namespace TalveTia.Device
 
         private void Back()
         {
-            if (_infoWindow != null)
+            if (_infoWindow is var (map, _, _) && Visible<Map>(Application.Current.MainPage).Contains(map))
             {
                 _infoWindow = null;
                 return;

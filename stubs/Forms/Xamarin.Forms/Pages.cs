@@ -249,6 +249,8 @@ namespace Xamarin.Forms
             new[] { IsPresented ? _master : null, _detail }.Where(p => p != null).ToArray();
 
         internal override Page ShownChild => _detail;
+
+        protected override bool OnBackButtonPressed() => _detail?.SendBackButtonPressed() == true;
     }
 
     public class Application : Element, IResourcesProvider
