@@ -87,7 +87,7 @@ namespace TalveTia.Device
 
         public string Idle()
         {
-            _ui.WaitIdle();
+            _ui.WaitIdle(waitingForUser: () => _alert != null);
             return Screen();
         }
 

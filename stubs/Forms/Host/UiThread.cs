@@ -13,6 +13,7 @@ namespace Xamarin.Forms.Internals
         private readonly Thread _thread;
         private readonly Stopwatch _sinceLastWork = Stopwatch.StartNew();
         private bool _busy;
+        private int _operations;
 
         public static UiThread Current { get; private set; }
 
@@ -32,6 +33,11 @@ namespace Xamarin.Forms.Internals
         public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
 
         public override SynchronizationContext CreateCopy() => this;
+
+        // async void methods started on the UI thread (the app's handlers and commands) count as work until they end
+        public override void OperationStarted() => Interlocked.Increment(ref _operations);
+
+        public override void OperationCompleted() => Interlocked.Decrement(ref _operations);
 
         public void Enqueue(Action action)
         {
@@ -70,15 +76,17 @@ namespace Xamarin.Forms.Internals
 
         public void Invoke(Action action) => Invoke(() => { action(); return true; });
 
-        /// <summary>Waits until no work has run on the UI thread for quietMs milliseconds (or timeoutMs passed).</summary>
-        public void WaitIdle(int quietMs = 150, int timeoutMs = 10000)
+        /// <summary>Waits until no work has run on the UI thread for quietMs milliseconds and no async handler is
+        /// running, unless the app waits for the user (or timeoutMs passed).</summary>
+        public void WaitIdle(int quietMs = 150, int timeoutMs = 10000, Func<bool> waitingForUser = null)
         {
             var total = Stopwatch.StartNew();
             while (total.ElapsedMilliseconds < timeoutMs)
             {
                 lock (_queue)
                 {
-                    if (_queue.Count == 0 && !_busy && _sinceLastWork.ElapsedMilliseconds >= quietMs)
+                    if (_queue.Count == 0 && !_busy && _sinceLastWork.ElapsedMilliseconds >= quietMs
+                        && (_operations <= 0 || waitingForUser?.Invoke() == true))
                     {
                         return;
                     }
