@@ -54,8 +54,7 @@ namespace TalveTia
             containerRegistry.RegisterSingleton<IGeolocationManager, GeolocationManager>();
             containerRegistry.RegisterSingleton<IDataManager, FileManager>();
             containerRegistry.RegisterInstance<IAdManager>(AdManager.Instance);
-            if (DependencyService.Get<IOpenSettings>() is IOpenSettings openSettings) // from the platform head
-                containerRegistry.RegisterInstance(openSettings);
+            containerRegistry.RegisterInstance(DependencyService.Get<IOpenSettings>());
             containerRegistry.RegisterForNavigation<NavigationPage>();
             containerRegistry.RegisterForNavigation<MainPage>();
             containerRegistry.RegisterForNavigation<ProductsPage>();
