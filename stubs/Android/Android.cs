@@ -122,18 +122,15 @@ namespace Android.Util
 
 namespace Android.Graphics
 {
-    public enum TypefaceStyle { Normal, Bold, Italic, BoldItalic }
+    public enum TypefaceStyle { Normal, Bold }
 
     public class Typeface : Java.Lang.Object
     {
-        public string Family { get; private set; }
-        public TypefaceStyle Style { get; private set; }
-
         // The head ships no font assets.
         public static Typeface CreateFromAsset(AssetManager mgr, string path) =>
             throw new Java.Lang.RuntimeException("Font asset not found " + path);
 
-        public static Typeface Create(string familyName, TypefaceStyle style) => new Typeface { Family = familyName, Style = style };
+        public static Typeface Create(string familyName, TypefaceStyle style) => new Typeface();
     }
 
     public record struct Color(byte R, byte G, byte B, byte A);

@@ -64,7 +64,5 @@ namespace Android.Gms.Maps.Model
             var adapter = _map.InfoWindowAdapter;
             return adapter?.GetInfoWindow(this) ?? adapter?.GetInfoContents(this);
         }
-
-        public void HideInfoWindow() => IsInfoWindowShown = false;
     }
 }

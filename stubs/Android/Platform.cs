@@ -31,8 +31,6 @@ namespace Xamarin.Forms.Platform.Android
 {
     public interface IVisualElementRenderer
     {
-        VisualElement Element { get; }
-        AView View { get; }
         void SetElement(VisualElement element);
     }
 
@@ -71,8 +69,7 @@ namespace Xamarin.Forms.Platform.Android
 
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
-        public ElementChangedEventArgs(TElement oldElement, TElement newElement) { OldElement = oldElement; NewElement = newElement; }
-        public TElement OldElement { get; }
+        public ElementChangedEventArgs(TElement newElement) { NewElement = newElement; }
         public TElement NewElement { get; }
     }
 
@@ -83,19 +80,14 @@ namespace Xamarin.Forms.Platform.Android
 
         public TView Element { get; private set; }
         public TNativeView Control { get; private set; }
-        VisualElement IVisualElementRenderer.Element => Element;
-        AView IVisualElementRenderer.View => this;
 
         public void SetElement(VisualElement element)
         {
-            var old = Element;
-            if (old != null) old.PropertyChanged -= ElementPropertyChanged;
+            if (Element != null) Element.PropertyChanged -= OnElementPropertyChanged;
             Element = (TView)element;
-            Element.PropertyChanged += ElementPropertyChanged;
-            OnElementChanged(new ElementChangedEventArgs<TView>(old, Element));
+            Element.PropertyChanged += OnElementPropertyChanged;
+            OnElementChanged(new ElementChangedEventArgs<TView>(Element));
         }
-
-        private void ElementPropertyChanged(object sender, PropertyChangedEventArgs e) => OnElementPropertyChanged(sender, e);
 
         protected void SetNativeControl(TNativeView control)
         {
@@ -137,7 +129,6 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
         public MasterDetailPageRenderer(Context context) : base(context) { }
 
         public VisualElement Element { get; private set; }
-        AView IVisualElementRenderer.View => this;
 
         public void SetElement(VisualElement element)
         {

@@ -15,13 +15,7 @@ namespace Android.Text
 
     public enum SpanTypes { ExclusiveExclusive = 33 }
 
-    public interface ISpanned : ICharSequence
-    {
-        int Length();
-        Object[] GetSpans(int start, int end, Class type);
-        int GetSpanStart(Object tag);
-        int GetSpanEnd(Object tag);
-    }
+    public interface ISpanned : ICharSequence { }
 
     public class SpannableString : Object, ISpanned
     {
@@ -40,18 +34,14 @@ namespace Android.Text
         public int Length() => _text.Length;
 
         public Object[] GetSpans(int start, int end, Class type) => _spans
-            .Where(s => s.Start <= end && s.End >= start && (type == null || type.Type.IsInstanceOfType(s.Span)))
+            .Where(s => s.Start <= end && s.End >= start && type.Type.IsInstanceOfType(s.Span))
             .Select(s => s.Span).ToArray();
 
         public int GetSpanStart(Object tag) => _spans.FirstOrDefault(s => s.Span == tag, (null, -1, -1)).Start;
 
         public int GetSpanEnd(Object tag) => _spans.FirstOrDefault(s => s.Span == tag, (null, -1, -1)).End;
 
-        public void SetSpan(Object what, int start, int end, SpanTypes flags)
-        {
-            _spans.RemoveAll(s => s.Span == what);
-            _spans.Add((what, start, end));
-        }
+        public void SetSpan(Object what, int start, int end, SpanTypes flags) => _spans.Add((what, start, end));
     }
 
     public static class Html
@@ -114,14 +104,12 @@ namespace Android.Text.Style
 {
     public class StyleSpan : Object
     {
-        public StyleSpan(TypefaceStyle style) { Style = style; }
-        public TypefaceStyle Style { get; }
+        public StyleSpan(TypefaceStyle style) { }
     }
 
     public class TypefaceSpan : Object
     {
-        public TypefaceSpan(string family) { Family = family; }
-        public string Family { get; }
+        public TypefaceSpan(string family) { }
     }
 }
 

@@ -124,7 +124,6 @@ namespace Android.Views
             var view = (View)Activator.CreateInstance(type, _context);
             var id = (string)e.Attribute(A + "id");
             if (id != null) view.Id = ResourceIdManager.Id(id.Substring(id.IndexOf('/') + 1));
-            if (view is Android.Widget.TextView text) text.Text = (string)e.Attribute(A + "text");
             foreach (var child in e.Elements()) ((ViewGroup)view).AddView(Build(child));
             return view;
         }
@@ -144,7 +143,7 @@ namespace Android.Widget
     {
         public TextView(Context context) : base(context) { }
 
-        public enum BufferType { Normal, Spannable, Editable }
+        public enum BufferType { Spannable }
 
         public ICharSequence TextFormatted { get; private set; } = new SpannableString("");
 

@@ -7,8 +7,7 @@ namespace TalveTia.Tests
     {
         private static string Open(out Device.Phone phone, string entry)
         {
-            phone = Phones.Located();
-            phone.Start();
+            phone = Phones.Started();
             phone.Send("menu");
             return phone.Send("tap " + entry);
         }
@@ -45,8 +44,7 @@ namespace TalveTia.Tests
         [Fact]
         public void Search()
         {
-            var phone = Phones.Located();
-            phone.Start();
+            var phone = Phones.Started();
             phone.Send("tap search");
             Assert.Contains("Inserisci almeno 3 lettere", phone.Send("type mi"));
             Assert.Contains("Nessun risultato disponibile per \"xyz\"", phone.Send("type xyz"));

@@ -25,8 +25,6 @@ namespace TalveTia.Tests
     {
         static T Ui<T>(Func<T> f) => UiThread.Current.Invoke(f);
 
-        static Phone Started() { var phone = Phones.Located(); phone.Start(); return phone; }
-
         // Shows the page on the phone, pushed over the products page.
         static string Show(Phone phone, Page page) { Ui(() => Application.CurrentPageOf(Application.Current).Navigation.PushAsync(page)); return phone.Idle(); }
 
@@ -35,7 +33,7 @@ namespace TalveTia.Tests
         [Fact]
         public void UXViewPaintsBackgroundBorderAndChosenCorners()
         {
-            Started();
+            Phones.Started();
             var view = Ui(() =>
             {
                 var v = new UXView { WidthRequest = 100, HeightRequest = 60, CornerRadius = 20, CornerToRound = Corner.TopLeft, BorderWidth = 2, BorderColor = Color.Blue };
@@ -55,7 +53,7 @@ namespace TalveTia.Tests
         [Fact]
         public void UXButtonRunsItsCommandWhenTouchesEndInside()
         {
-            Started();
+            Phones.Started();
             var run = new List<object>();
             var canRun = true;
             var command = new DelegateCommand<string>(s => run.Add(s), s => canRun);
@@ -131,7 +129,7 @@ namespace TalveTia.Tests
         [Fact]
         public void ProductCellsShowTheirProductsAndRunTheCommands()
         {
-            var phone = Started();
+            var phone = Phones.Started();
             var vm = Ui(() => (ProductsViewerViewModel)Application.CurrentPageOf(Application.Current).BindingContext);
             var a = vm.ShownProducts;
             var cells = Ui(() => new[] { Cell("ProductCellSingle", "ProductProperty", a[0]), Cell("ProductCellDouble", "ProductProperty", a[1]),
@@ -162,7 +160,7 @@ namespace TalveTia.Tests
         [Fact]
         public void ImageSwitchTriggerActionSwitchesTheImage()
         {
-            var phone = Started();
+            var phone = Phones.Started();
             var page = Ui(() => new ContentPage().LoadFromXaml(@"<ContentPage xmlns='http://xamarin.com/schemas/2014/forms' xmlns:triggers='clr-namespace:TalveTia.Triggers;assembly=TalveTia'>
   <ImageButton Source='preferred_bw'>
     <ImageButton.Triggers><EventTrigger Event='Clicked'><triggers:ImageSwitchTriggerAction /></EventTrigger></ImageButton.Triggers>

@@ -20,8 +20,7 @@ namespace TalveTia.Tests
         [Fact]
         public void ProductDescriptionShowsAsPlainText()
         {
-            var phone = Phones.Located();
-            phone.Start();
+            var phone = Phones.Started();
             var screen = phone.Send("tap MONTASIO STAGIONATO");
             Assert.Contains("\nMontasio stagionato 12 mesi.\n", screen);
             Assert.DoesNotContain("<", screen);
@@ -30,8 +29,7 @@ namespace TalveTia.Tests
         [Fact]
         public void PinShowsTheProducerNameAddressAndPhone()
         {
-            var phone = Phones.Located();
-            phone.Start();
+            var phone = Phones.Started();
             phone.Send("menu");
             Assert.Contains("(pin: Latteria Friulana)", phone.Send("tap MAPPA AZIENDE"));
             var screen = phone.Send("pin Latteria Friulana");

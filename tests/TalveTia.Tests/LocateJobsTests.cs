@@ -85,8 +85,7 @@ namespace TalveTia.Tests
         [Fact]
         public void TitleButtonOpensTheLocatePage()
         {
-            var phone = Phones.Located();
-            phone.Start();
+            var phone = Phones.Started();
             Assert.Contains("[ABILITA POSIZIONE]", phone.Send("tap UDINE"));
             phone.Send("tap UDINE");
             Assert.Contains("ORDINA PER:", phone.Send("back"));

@@ -23,5 +23,7 @@ namespace TalveTia.Tests
             }.SaveLocation();
             return phone;
         }
+
+        public static Phone Started() { var phone = Located(); phone.Start(); return phone; }
     }
 }

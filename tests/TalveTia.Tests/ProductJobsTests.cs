@@ -46,8 +46,7 @@ namespace TalveTia.Tests
         [Fact]
         public void CardActionsFavouriteCallNavigateAndBuy()
         {
-            var phone = Phones.Located();
-            phone.Start();
+            var phone = Phones.Started();
             phone.Send("tap filters");
             Assert.DoesNotContain("carrello", phone.Send("tap FORMAGGI"));
             phone.Send("tap filters");
@@ -64,8 +63,7 @@ namespace TalveTia.Tests
         [Fact]
         public void ProductDetailShowsTheProductAndItsProducer()
         {
-            var phone = Phones.Located();
-            phone.Start();
+            var phone = Phones.Started();
             var screen = phone.Send("tap MONTASIO");
             foreach (var shown in new[] { "montasio.jpg", "-20", "MONTASIO STAGIONATO", "Lo trovi a 0.1 Km", "€ 18,50", "€ 14,80", "Montasio stagionato 12 mesi.", "Chiama", "Naviga" })
                 Assert.Contains(shown, screen);
@@ -82,8 +80,7 @@ namespace TalveTia.Tests
         [Fact]
         public void ShareHandsTheProducersVCardToTheShareSheet()
         {
-            var phone = Phones.Located();
-            phone.Start();
+            var phone = Phones.Started();
             phone.Send("tap PROSECCO");
             phone.Send("tap PRODUTTORE");
             phone.Send("tap share");
@@ -100,8 +97,7 @@ namespace TalveTia.Tests
         [Fact]
         public void ProducerDetailOpensFromTheMapsInfoWindow()
         {
-            var phone = Phones.Located();
-            phone.Start();
+            var phone = Phones.Started();
             phone.Send("menu");
             phone.Send("tap MAPPA AZIENDE");
             phone.Send("pin Orti del Sile");
@@ -121,8 +117,7 @@ namespace TalveTia.Tests
         [Fact]
         public void FavouritesPageListsProductsAndProducers()
         {
-            var phone = Phones.Located();
-            phone.Start();
+            var phone = Phones.Started();
             phone.Send("tap filters");
             var screen = phone.Send("tap PREFERITI");
             Assert.Contains("Nessun risulato trovato.", screen);

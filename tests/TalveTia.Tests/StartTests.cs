@@ -64,8 +64,7 @@ namespace TalveTia.Tests
         [InlineData("TutorialsPage", "/TutorialsPage")]
         public void EveryPageOpensWithItsViewModel(string page, string path)
         {
-            var phone = Phones.Located();
-            phone.Start();
+            var phone = Phones.Started();
             var navigation = UiThread.Current.Invoke(() => Data<INavigationService>().NavigateAsync(path));
             phone.Idle();
             Assert.True(navigation.IsCompletedSuccessfully);

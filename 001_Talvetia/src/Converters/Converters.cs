@@ -14,7 +14,7 @@ namespace TalveTia.Converters
     {
         public abstract object Convert(object value, Type targetType, object parameter, CultureInfo culture);
 
-        public virtual object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
     }
 
     public class AllCapConverter : OneWayConverter
@@ -25,8 +25,6 @@ namespace TalveTia.Converters
     public class BoolNegateConverter : OneWayConverter
     {
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture) => !(value is bool b && b);
-
-        public override object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => Convert(value, targetType, parameter, culture);
     }
 
     // true when the value is present (not null, not blank, not an empty list); any parameter negates

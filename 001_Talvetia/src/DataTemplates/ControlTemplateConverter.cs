@@ -1,16 +1,13 @@
 using System;
 using System.Globalization;
-using TalveTia.Models;
 using Xamarin.Forms;
 
 namespace TalveTia.DataTemplates
 {
-    public class ControlTemplateConverter : IValueConverter
+    public class ControlTemplateConverter : Converters.OneWayConverter
     {
         // the rule for discounted products: from this discount (percent) on the card is big, below it medium
         public const int BigCardDiscount = 30;
-
-        public static bool IsBigCard(Product product) => product.Discount >= BigCardDiscount;
 
         public ControlTemplate ProductBigTemplate { get; set; }
         public ControlTemplate ProductMediumTemplate { get; set; }
@@ -19,18 +16,16 @@ namespace TalveTia.DataTemplates
         public ControlTemplate ProductEshopMediumTemplate { get; set; }
         public ControlTemplate ProductEshopSmallTemplate { get; set; }
 
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             if (!(value is TemplateAdapter adapter) || adapter.Product == null)
                 return null;
             var eshop = !string.IsNullOrEmpty(adapter.Producer?.EShopPage);
             if (!adapter.Product.HasDiscount)
                 return eshop ? ProductEshopSmallTemplate : ProductSmallTemplate;
-            if (IsBigCard(adapter.Product))
+            if (adapter.Product.Discount >= BigCardDiscount)
                 return eshop ? ProductEshopBigTemplate : ProductBigTemplate;
             return eshop ? ProductEshopMediumTemplate : ProductMediumTemplate;
         }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
     }
 }

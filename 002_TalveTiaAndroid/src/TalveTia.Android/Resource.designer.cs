@@ -21,26 +21,12 @@ namespace TalveTia.Droid {
             
             // aapt resource value: 0x7f080004
             public const int titoloTextView = 2131230724;
-            
-            static Id() {
-                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
-            }
-            
-            private Id() {
-            }
         }
         
         public partial class Layout {
             
             // aapt resource value: 0x7f0c0000
             public const int infowindow = 2131492864;
-            
-            static Layout() {
-                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
-            }
-            
-            private Layout() {
-            }
         }
         
         public partial class Styleable {

@@ -10,12 +10,10 @@ using Xamarin.Forms.Internals;
 
 namespace Xamarin.Essentials
 {
-    public enum DistanceUnits { Kilometers, Miles }
+    public enum DistanceUnits { Kilometers }
 
     public class Location
     {
-        public Location() { }
-
         public Location(double latitude, double longitude)
         {
             Latitude = latitude;
@@ -31,8 +29,7 @@ namespace Xamarin.Essentials
             double Rad(double d) => d * Math.PI / 180;
             var a = Math.Pow(Math.Sin(Rad(locationEnd.Latitude - locationStart.Latitude) / 2), 2) +
                     Math.Cos(Rad(locationStart.Latitude)) * Math.Cos(Rad(locationEnd.Latitude)) * Math.Pow(Math.Sin(Rad(locationEnd.Longitude - locationStart.Longitude) / 2), 2);
-            var km = 6371 * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
-            return units == DistanceUnits.Miles ? km / 1.609344 : km;
+            return 6371 * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
         }
     }
 

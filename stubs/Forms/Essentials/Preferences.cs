@@ -46,8 +46,6 @@ namespace Xamarin.Essentials
 
         public static void Remove(string key) => Use(v => v.Remove(key), true);
 
-        public static void Clear() => Use(v => { v.Clear(); return 0; }, true);
-
         public static void Set(string key, string value) => Put(key, value);
 
         public static void Set(string key, bool value) => Put(key, value.ToString());

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms.GoogleMaps: Map (Pins, pins built from ItemsSource + ItemTemplate, MoveToRegion /
-// VisibleRegion, MapClicked / PinClicked / InfoWindowClicked raised by the device through the Send* methods), Pin,
+// VisibleRegion, MapClicked / InfoWindowClicked raised by the device through the Send* methods), Pin,
 // Position, Distance, MapSpan, BitmapDescriptor.
 using System;
 using System.Collections;
@@ -28,8 +28,6 @@ namespace Xamarin.Forms.GoogleMaps
         public Distance(double meters) => Meters = meters;
 
         public double Meters { get; }
-
-        public double Kilometers => Meters / 1000;
 
         public static Distance FromMeters(double meters) => new Distance(meters);
 
@@ -88,13 +86,6 @@ namespace Xamarin.Forms.GoogleMaps
         public Position Point { get; }
     }
 
-    public sealed class PinClickedEventArgs : EventArgs
-    {
-        public PinClickedEventArgs(Pin pin) => Pin = pin;
-
-        public Pin Pin { get; }
-    }
-
     public sealed class InfoWindowClickedEventArgs : EventArgs
     {
         public InfoWindowClickedEventArgs(Pin pin) => Pin = pin;
@@ -136,24 +127,14 @@ namespace Xamarin.Forms.GoogleMaps
             }
         }
 
-        public Pin SelectedPin { get; set; }
-
         public event EventHandler<MapClickedEventArgs> MapClicked;
-
-        public event EventHandler<PinClickedEventArgs> PinClicked;
 
         public event EventHandler<InfoWindowClickedEventArgs> InfoWindowClicked;
 
         public void MoveToRegion(MapSpan mapSpan, bool animate = true) => VisibleRegion = mapSpan;
 
-        // The device: a tap on the map, on a pin (selects it, opening its info window), on a pin's info window.
+        // The device: a tap on the map, on a pin's info window.
         public void SendMapClicked(Position point) => MapClicked?.Invoke(this, new MapClickedEventArgs(point));
-
-        public void SendPinClicked(Pin pin)
-        {
-            SelectedPin = pin;
-            PinClicked?.Invoke(this, new PinClickedEventArgs(pin));
-        }
 
         public void SendInfoWindowClicked(Pin pin) => InfoWindowClicked?.Invoke(this, new InfoWindowClickedEventArgs(pin));
 

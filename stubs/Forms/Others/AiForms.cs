@@ -15,13 +15,7 @@ namespace AiForms.Effects
 
         public static ICommand GetCommand(BindableObject view) => (ICommand)view.GetValue(CommandProperty);
 
-        public static void SetCommand(BindableObject view, ICommand value) => view.SetValue(CommandProperty, value);
-
         public static object GetCommandParameter(BindableObject view) => view.GetValue(CommandParameterProperty);
-
-        public static void SetCommandParameter(BindableObject view, object value) => view.SetValue(CommandParameterProperty, value);
-
-        public static Color GetEffectColor(BindableObject view) => (Color)view.GetValue(EffectColorProperty);
 
         public static void SetEffectColor(BindableObject view, Color value) => view.SetValue(EffectColorProperty, value);
 
@@ -39,14 +33,6 @@ namespace AiForms.Effects
     {
         public static readonly BindableProperty OnProperty = BindableProperty.CreateAttached("On", typeof(bool), typeof(AlterColor), false);
         public static readonly BindableProperty AccentProperty = BindableProperty.CreateAttached("Accent", typeof(Color), typeof(AlterColor), Color.Default);
-
-        public static bool GetOn(BindableObject view) => (bool)view.GetValue(OnProperty);
-
-        public static void SetOn(BindableObject view, bool value) => view.SetValue(OnProperty, value);
-
-        public static Color GetAccent(BindableObject view) => (Color)view.GetValue(AccentProperty);
-
-        public static void SetAccent(BindableObject view, Color value) => view.SetValue(AccentProperty, value);
     }
 
     public static class Floating
@@ -61,10 +47,6 @@ namespace AiForms.Effects
                     foreach (FloatingView view in e.NewItems ?? new FloatingView[0]) view.Parent = (Element)page;
                 };
             });
-
-        public static FloatingLayout GetContent(BindableObject page) => (FloatingLayout)page.GetValue(ContentProperty);
-
-        public static void SetContent(BindableObject page, FloatingLayout value) => page.SetValue(ContentProperty, value);
     }
 
     public class FloatingLayout : ObservableCollection<FloatingView> { }

@@ -35,8 +35,6 @@ namespace SkiaSharp.Views.Forms
             remove => _paintSurface -= value;
         }
 
-        public SKSize CanvasSize { get; private set; }
-
         // The picture painted last (the device and tests look at it).
         public SKImage Snapshot { get; private set; }
 
@@ -55,7 +53,6 @@ namespace SkiaSharp.Views.Forms
                 return actual > 0 ? actual : 1;
             }
             var info = new SKImageInfo((int)Math.Ceiling(Size(v => v.WidthRequest, Width)), (int)Math.Ceiling(Size(v => v.HeightRequest, Height)));
-            CanvasSize = new SKSize(info.Width, info.Height);
             SetValueCore(WidthProperty, (double)info.Width, Origin.Style); // laid out at the size it paints
             SetValueCore(HeightProperty, (double)info.Height, Origin.Style);
             using var surface = SKSurface.Create(info);

@@ -30,13 +30,9 @@ namespace Prism.Commands
             _canExecute = canExecuteMethod;
         }
 
-        public void Execute() => _execute();
+        protected override void Execute(object parameter) => _execute();
 
-        public bool CanExecute() => _canExecute?.Invoke() ?? true;
-
-        protected override void Execute(object parameter) => Execute();
-
-        protected override bool CanExecute(object parameter) => CanExecute();
+        protected override bool CanExecute(object parameter) => _canExecute?.Invoke() ?? true;
     }
 
     public class DelegateCommand<T> : DelegateCommandBase
@@ -52,10 +48,8 @@ namespace Prism.Commands
 
         public void Execute(T parameter) => _execute(parameter);
 
-        public bool CanExecute(T parameter) => _canExecute?.Invoke(parameter) ?? true;
-
         protected override void Execute(object parameter) => Execute(parameter is T t ? t : default);
 
-        protected override bool CanExecute(object parameter) => CanExecute(parameter is T t ? t : default);
+        protected override bool CanExecute(object parameter) => _canExecute?.Invoke(parameter is T t ? t : default) ?? true;
     }
 }

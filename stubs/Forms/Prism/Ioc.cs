@@ -25,22 +25,17 @@ namespace Prism.Ioc
 
     public interface IContainerRegistry
     {
-        IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom;
-
         IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom;
 
         IContainerRegistry RegisterInstance<TInterface>(TInterface instance);
 
         IContainerRegistry RegisterForNavigation<TView>(string name = null) where TView : Page;
-
-        IContainerRegistry RegisterForNavigation<TView, TViewModel>(string name = null) where TView : Page;
     }
 
     internal sealed class PrismContainer : IContainerRegistry, IContainerProvider
     {
         internal static PrismContainer Current;
         internal readonly Dictionary<string, Type> Pages = new Dictionary<string, Type>();
-        internal readonly Dictionary<Type, Type> ViewModels = new Dictionary<Type, Type>();
         private readonly IServiceCollection _services = new ServiceCollection();
         private ServiceProvider _provider;
         [ThreadStatic] private static Element _building; // the view whose view model is being built (its INavigationService)
@@ -59,8 +54,6 @@ namespace Prism.Ioc
             return this;
         }
 
-        public IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom => Add(ServiceDescriptor.Transient(typeof(TFrom), typeof(TTo)));
-
         public IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom => Add(ServiceDescriptor.Singleton(typeof(TFrom), typeof(TTo)));
 
         public IContainerRegistry RegisterInstance<TInterface>(TInterface instance) => Add(ServiceDescriptor.Singleton(typeof(TInterface), instance));
@@ -69,12 +62,6 @@ namespace Prism.Ioc
         {
             Pages[name ?? typeof(TView).Name] = typeof(TView);
             return this;
-        }
-
-        public IContainerRegistry RegisterForNavigation<TView, TViewModel>(string name = null) where TView : Page
-        {
-            ViewModels[typeof(TView)] = typeof(TViewModel);
-            return RegisterForNavigation<TView>(name);
         }
 
         public object Resolve(Type type)

@@ -1,5 +1,5 @@
 // Stand-in for Prism.Forms (Prism.Mvvm): BindableBase, and ViewModelLocator's autowire (Views.X -> ViewModels.XViewModel,
-// or the view model registered for the view, built by the container with the view's own INavigationService).
+// built by the container with the view's own INavigationService).
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -39,8 +39,7 @@ namespace Prism.Mvvm
             var container = PrismContainer.Current;
             if (container == null) return;
             var t = view.GetType();
-            if (!container.ViewModels.TryGetValue(t, out var vm))
-                vm = t.Assembly.GetType(t.FullName.Replace(".Views.", ".ViewModels.") + (t.Name.EndsWith("View") ? "Model" : "ViewModel"));
+            var vm = t.Assembly.GetType(t.FullName.Replace(".Views.", ".ViewModels.") + (t.Name.EndsWith("View") ? "Model" : "ViewModel"));
             if (vm != null) view.BindingContext = container.ResolveFor(vm, view as Element);
         }
     }

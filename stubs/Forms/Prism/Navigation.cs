@@ -17,17 +17,11 @@ namespace Prism.Navigation
     {
         void Add(string key, object value);
 
-        bool ContainsKey(string key);
-
-        T GetValue<T>(string key);
-
         bool TryGetValue<T>(string key, out T value);
     }
 
     public class NavigationParameters : Dictionary<string, object>, INavigationParameters
     {
-        public T GetValue<T>(string key) => TryGetValue(key, out T value) ? value : default;
-
         public bool TryGetValue<T>(string key, out T value)
         {
             var found = base.TryGetValue(key, out object o) && o is T;

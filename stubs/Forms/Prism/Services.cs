@@ -34,31 +34,9 @@ namespace Prism.Services.Dialogs
 
 namespace Prism.Behaviors
 {
-    // A behavior whose BindingContext follows the view it is attached to.
-    public class BehaviorBase<T> : Behavior<T> where T : BindableObject
-    {
-        public T AssociatedObject { get; private set; }
-
-        protected override void OnAttachedTo(T bindable)
-        {
-            base.OnAttachedTo(bindable);
-            AssociatedObject = bindable;
-            BindingContext = bindable.BindingContext;
-            bindable.BindingContextChanged += OnContextChanged;
-        }
-
-        protected override void OnDetachingFrom(T bindable)
-        {
-            bindable.BindingContextChanged -= OnContextChanged;
-            AssociatedObject = null;
-            base.OnDetachingFrom(bindable);
-        }
-
-        private void OnContextChanged(object sender, EventArgs e) => BindingContext = ((BindableObject)sender).BindingContext;
-    }
-
-    // Runs Command when the view raises the event named EventName (its args through EventArgsConverter).
-    public class EventToCommandBehavior : BehaviorBase<BindableObject>
+    // Runs Command when the view raises the event named EventName (its args through EventArgsConverter); its
+    // BindingContext follows the view it is attached to.
+    public class EventToCommandBehavior : Behavior
     {
         public static readonly BindableProperty EventNameProperty = BindableProperty.Create(nameof(EventName), typeof(string), typeof(EventToCommandBehavior),
             propertyChanged: (b, o, n) => ((EventToCommandBehavior)b).Hook((string)o));
@@ -72,17 +50,26 @@ namespace Prism.Behaviors
 
         public IValueConverter EventArgsConverter { get => (IValueConverter)GetValue(EventArgsConverterProperty); set => SetValue(EventArgsConverterProperty, value); }
 
+        private BindableObject AssociatedObject { get; set; }
+
         protected override void OnAttachedTo(BindableObject bindable)
         {
             base.OnAttachedTo(bindable);
+            AssociatedObject = bindable;
+            BindingContext = bindable.BindingContext;
+            bindable.BindingContextChanged += OnContextChanged;
             Hook(null);
         }
 
         protected override void OnDetachingFrom(BindableObject bindable)
         {
             Hook(EventName, false);
+            bindable.BindingContextChanged -= OnContextChanged;
+            AssociatedObject = null;
             base.OnDetachingFrom(bindable);
         }
+
+        private void OnContextChanged(object sender, EventArgs e) => BindingContext = ((BindableObject)sender).BindingContext;
 
         private void Hook(string oldName, bool add = true)
         {

@@ -7,10 +7,7 @@ namespace Xamarin.Forms
 
     public class Easing
     {
-        private readonly Func<double, double> _f;
-        public Easing(Func<double, double> easingFunc) { _f = easingFunc; }
-        public double Ease(double v) => _f(v);
-        public static readonly Easing Linear = new Easing(x => x);
+        public static readonly Easing Linear = new Easing();
     }
 
     public class Animation
@@ -18,8 +15,6 @@ namespace Xamarin.Forms
         private readonly Action<double> _callback;
         private readonly double _end;
         private readonly Action _finished;
-
-        public Animation() { }
 
         public Animation(Action<double> callback, double start = 0, double end = 1, Easing easing = null, Action finished = null)
         {

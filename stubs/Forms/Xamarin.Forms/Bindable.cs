@@ -1,5 +1,5 @@
-// Stand-in for Xamarin.Forms: BindableObject, BindableProperty (defaults, callbacks, coercion, attached and read-only
-// properties) and value conversion between a binding's source and its target.
+// Stand-in for Xamarin.Forms: BindableObject, BindableProperty (defaults, callbacks, validation, attached properties)
+// and value conversion between a binding's source and its target.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -10,14 +10,12 @@ using System.Runtime.CompilerServices;
 
 namespace Xamarin.Forms
 {
-    public enum BindingMode { Default, TwoWay, OneWay, OneWayToSource, OneTime }
+    public enum BindingMode { Default, TwoWay, OneWay }
 
     public sealed class BindableProperty
     {
         public delegate void BindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue);
-        public delegate void BindingPropertyChangingDelegate(BindableObject bindable, object oldValue, object newValue);
         public delegate bool ValidateValueDelegate(BindableObject bindable, object value);
-        public delegate object CoerceValueDelegate(BindableObject bindable, object value);
         public delegate object CreateDefaultValueDelegate(BindableObject bindable);
 
         public string PropertyName { get; private set; }
@@ -25,18 +23,14 @@ namespace Xamarin.Forms
         public Type DeclaringType { get; private set; }
         public object DefaultValue { get; private set; }
         public BindingMode DefaultBindingMode { get; private set; }
-        public bool IsReadOnly { get; private set; }
-        internal bool IsAttached;
+        public bool IsReadOnly => false;
         internal ValidateValueDelegate ValidateValue;
         internal BindingPropertyChangedDelegate PropertyChanged;
-        internal BindingPropertyChangingDelegate PropertyChanging;
-        internal CoerceValueDelegate CoerceValue;
         internal CreateDefaultValueDelegate DefaultValueCreator;
 
         public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
             BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate validateValue = null,
-            BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
-            CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
+            BindingPropertyChangedDelegate propertyChanged = null, CreateDefaultValueDelegate defaultValueCreator = null)
         {
             if (defaultValue == null && returnType.IsValueType && Nullable.GetUnderlyingType(returnType) == null)
                 defaultValue = Activator.CreateInstance(returnType);
@@ -44,54 +38,19 @@ namespace Xamarin.Forms
             {
                 PropertyName = propertyName, ReturnType = returnType, DeclaringType = declaringType, DefaultValue = defaultValue,
                 DefaultBindingMode = defaultBindingMode == BindingMode.Default ? BindingMode.OneWay : defaultBindingMode,
-                ValidateValue = validateValue, PropertyChanged = propertyChanged, PropertyChanging = propertyChanging,
-                CoerceValue = coerceValue, DefaultValueCreator = defaultValueCreator
+                ValidateValue = validateValue, PropertyChanged = propertyChanged, DefaultValueCreator = defaultValueCreator
             };
         }
 
         public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue,
             BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate validateValue = null,
-            BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
-            CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
-        {
-            var p = Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged,
-                propertyChanging, coerceValue, defaultValueCreator);
-            p.IsAttached = true;
-            return p;
-        }
-
-        public static BindablePropertyKey CreateReadOnly(string propertyName, Type returnType, Type declaringType, object defaultValue,
-            BindingMode defaultBindingMode = BindingMode.OneWayToSource, ValidateValueDelegate validateValue = null,
-            BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
-            CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
-        {
-            var p = Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged,
-                propertyChanging, coerceValue, defaultValueCreator);
-            p.IsReadOnly = true;
-            return new BindablePropertyKey(p);
-        }
-
-        public static BindablePropertyKey CreateAttachedReadOnly(string propertyName, Type returnType, Type declaringType,
-            object defaultValue, BindingMode defaultBindingMode = BindingMode.OneWayToSource, ValidateValueDelegate validateValue = null,
-            BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
-            CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
-        {
-            var key = CreateReadOnly(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue,
-                propertyChanged, propertyChanging, coerceValue, defaultValueCreator);
-            key.BindableProperty.IsAttached = true;
-            return key;
-        }
+            BindingPropertyChangedDelegate propertyChanged = null, CreateDefaultValueDelegate defaultValueCreator = null)
+            => Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, defaultValueCreator);
 
         // Converts a value to this property's type (implicit operators, [TypeConverter] from strings, IConvertible).
         internal bool TryConvert(ref object value) => Convertor.TryConvert(ref value, ReturnType);
 
         public override string ToString() => DeclaringType?.Name + "." + PropertyName;
-    }
-
-    public sealed class BindablePropertyKey
-    {
-        internal BindablePropertyKey(BindableProperty property) { BindableProperty = property; }
-        public BindableProperty BindableProperty { get; }
     }
 
     internal static class Convertor
@@ -154,7 +113,6 @@ namespace Xamarin.Forms
         private bool _contextInherited;
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public event PropertyChangingEventHandler PropertyChanging;
         public event EventHandler BindingContextChanged;
 
         public object BindingContext
@@ -192,32 +150,16 @@ namespace Xamarin.Forms
             return slot != null && slot.IsSet;
         }
 
-        public void SetValue(BindableProperty property, object value)
-        {
-            if (property.IsReadOnly) throw new InvalidOperationException(property.PropertyName + " is read-only");
-            SetValueCore(property, value, Origin.Local);
-        }
-
-        public void SetValue(BindablePropertyKey propertyKey, object value) => SetValueCore(propertyKey.BindableProperty, value, Origin.Local);
-
-        public void ClearValue(BindableProperty property) => ClearCore(property);
-
-        public void ClearValue(BindablePropertyKey propertyKey) => ClearCore(propertyKey.BindableProperty);
-
-        private void ClearCore(BindableProperty property)
-        {
-            var slot = GetSlot(property, false);
-            if (slot == null || !slot.IsSet) return;
-            var old = slot.Value;
-            slot.IsSet = false;
-            slot.Value = null;
-            Changed(property, old, GetValue(property));
-        }
+        public void SetValue(BindableProperty property, object value) => SetValueCore(property, value, Origin.Local);
 
         internal void ClearStyleValue(BindableProperty property)
         {
             var slot = GetSlot(property, false);
-            if (slot != null && slot.FromStyle) ClearCore(property);
+            if (slot == null || !slot.IsSet || !slot.FromStyle) return;
+            var old = slot.Value;
+            slot.IsSet = false;
+            slot.Value = null;
+            Changed(property, old, GetValue(property));
         }
 
         internal enum Origin { Local, Binding, Style }
@@ -234,11 +176,10 @@ namespace Xamarin.Forms
                 if (origin == Origin.Binding) return;
                 throw new ArgumentException($"Value is an invalid value for {property.PropertyName}", nameof(value));
             }
-            if (property.CoerceValue != null) value = property.CoerceValue(this, value);
             var slot = GetSlot(property, true);
             if (origin == Origin.Style && slot.IsSet && !slot.FromStyle) return;
             var binding = slot.Binding;
-            if (origin == Origin.Local && binding != null && (binding.ActualMode(property) == BindingMode.OneWay || binding.ActualMode(property) == BindingMode.OneTime))
+            if (origin == Origin.Local && binding != null && binding.ActualMode(property) == BindingMode.OneWay)
             {
                 binding.Unapply();
                 slot.Binding = binding = null;
@@ -247,8 +188,6 @@ namespace Xamarin.Forms
             var same = slot.IsSet && Equals(old, value);
             slot.FromStyle = origin == Origin.Style;
             if (same) return;
-            property.PropertyChanging?.Invoke(this, old, value);
-            OnPropertyChanging(property.PropertyName);
             slot.Value = value;
             slot.IsSet = true;
             Changed(property, old, value);
@@ -270,15 +209,6 @@ namespace Xamarin.Forms
             slot.Binding = binding = binding.CloneFor(this, targetProperty);
             binding.Apply(targetProperty == BindingContextProperty ? _inheritedContext : BindingContext);
         }
-
-        public void RemoveBinding(BindableProperty property)
-        {
-            var slot = GetSlot(property, false);
-            slot?.Binding?.Unapply();
-            if (slot != null) slot.Binding = null;
-        }
-
-        internal BindingBase GetBinding(BindableProperty property) => GetSlot(property, false)?.Binding;
 
         private void BindingContextSet()
         {
@@ -322,11 +252,6 @@ namespace Xamarin.Forms
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null) =>
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-
-        protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null) =>
-            PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
-
-        protected void ApplyBindings() => ApplyBindings(false);
 
         protected void UnapplyBindings()
         {

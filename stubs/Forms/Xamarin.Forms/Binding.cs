@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms: bindings (dotted paths that follow INotifyPropertyChanged at each step, ".", converters,
-// StringFormat, OneWay/TwoWay/OneWayToSource/OneTime, Source incl. elements and RelativeSource TemplatedParent/Self).
+// StringFormat, OneWay/TwoWay, Source incl. elements and RelativeSource TemplatedParent/Self).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -14,20 +14,13 @@ namespace Xamarin.Forms
         object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
     }
 
-    public enum RelativeBindingSourceMode { TemplatedParent, Self, FindAncestor, FindAncestorBindingContext }
+    public enum RelativeBindingSourceMode { TemplatedParent, Self }
 
     public sealed class RelativeBindingSource
     {
-        public RelativeBindingSource(RelativeBindingSourceMode mode, Type ancestorType = null, int ancestorLevel = 1)
-        {
-            Mode = mode;
-            AncestorType = ancestorType;
-            AncestorLevel = ancestorLevel;
-        }
+        public RelativeBindingSource(RelativeBindingSourceMode mode) { Mode = mode; }
 
         public RelativeBindingSourceMode Mode { get; }
-        public Type AncestorType { get; }
-        public int AncestorLevel { get; }
         public static RelativeBindingSource Self { get; } = new RelativeBindingSource(RelativeBindingSourceMode.Self);
         public static RelativeBindingSource TemplatedParent { get; } = new RelativeBindingSource(RelativeBindingSourceMode.TemplatedParent);
     }
@@ -36,8 +29,6 @@ namespace Xamarin.Forms
     {
         public BindingMode Mode { get; set; }
         public string StringFormat { get; set; }
-        public object TargetNullValue { get; set; }
-        public object FallbackValue { get; set; }
 
         internal BindableObject Target;
         internal BindableProperty Property;
@@ -80,25 +71,15 @@ namespace Xamarin.Forms
         internal override bool IsRelative => Source is RelativeBindingSource;
 
         internal override BindingBase CloneFor(BindableObject target, BindableProperty property) => new Binding(Path, Mode, Converter,
-            ConverterParameter, StringFormat, Source) { TargetNullValue = TargetNullValue, FallbackValue = FallbackValue, Target = target, Property = property };
+            ConverterParameter, StringFormat, Source) { Target = target, Property = property };
 
         private object ResolveSource(object context)
         {
             if (!(Source is RelativeBindingSource rel)) return Source ?? context;
-            switch (rel.Mode)
-            {
-                case RelativeBindingSourceMode.Self: return Target;
-                case RelativeBindingSourceMode.TemplatedParent:
-                    for (var e = Target as Element; e != null; e = e.Parent)
-                        if (e.TemplatedParent != null) return e.TemplatedParent;
-                    return null;
-                default:
-                    int level = rel.AncestorLevel;
-                    for (var e = (Target as Element)?.Parent; e != null; e = e.Parent)
-                        if (rel.AncestorType == null || rel.AncestorType.IsInstanceOfType(e))
-                            if (--level <= 0) return rel.Mode == RelativeBindingSourceMode.FindAncestor ? e : e.BindingContext;
-                    return null;
-            }
+            if (rel.Mode == RelativeBindingSourceMode.Self) return Target;
+            for (var e = Target as Element; e != null; e = e.Parent)
+                if (e.TemplatedParent != null) return e.TemplatedParent;
+            return null;
         }
 
         internal override void Apply(object context)
@@ -129,7 +110,6 @@ namespace Xamarin.Forms
             _leaf = null;
             _leafProperty = null;
             if (!_applied || Target == null) return;
-            var mode = ActualMode(Property);
             var current = ResolveSource(_context);
             if (current == null) return;
             var parts = string.IsNullOrWhiteSpace(Path) || Path.Trim() == SelfPath ? new string[0] : Path.Trim().Split('.');
@@ -138,7 +118,7 @@ namespace Xamarin.Forms
             {
                 var name = parts[i].Trim();
                 if (name.Length == 0) continue;
-                if (current is INotifyPropertyChanged npc && mode != BindingMode.OneTime)
+                if (current is INotifyPropertyChanged npc)
                 {
                     PropertyChangedEventHandler h = (s, e) =>
                     {
@@ -158,14 +138,7 @@ namespace Xamarin.Forms
                 catch (Exception) { resolved = false; break; }
                 if (current == null && i < parts.Length - 1) { resolved = false; break; }
             }
-            if (mode == BindingMode.OneWayToSource)
-            {
-                PushToSource(Target.GetValue(Property));
-                return;
-            }
-            object value;
-            if (!resolved) value = FallbackValue ?? Property.DefaultValue;
-            else value = ToTarget(current);
+            var value = resolved ? ToTarget(current) : Property.DefaultValue;
             _applying = true;
             try { Target.SetValueCore(Property, value, BindableObject.Origin.Binding); }
             finally { _applying = false; }
@@ -174,15 +147,13 @@ namespace Xamarin.Forms
         private object ToTarget(object value)
         {
             if (Converter != null) value = Converter.Convert(value, Property.ReturnType, ConverterParameter, CultureInfo.CurrentUICulture);
-            if (value == null && TargetNullValue != null) value = TargetNullValue;
             if (value != null && !string.IsNullOrWhiteSpace(StringFormat)) value = string.Format(StringFormat, value);
             return value;
         }
 
         internal override void PushToSource(object value)
         {
-            var mode = ActualMode(Property);
-            if (_applying || (mode != BindingMode.TwoWay && mode != BindingMode.OneWayToSource)) return;
+            if (_applying || ActualMode(Property) != BindingMode.TwoWay) return;
             if (_leaf == null || _leafProperty == null || !_leafProperty.CanWrite) return;
             if (Converter != null) value = Converter.ConvertBack(value, _leafProperty.PropertyType, ConverterParameter, CultureInfo.CurrentUICulture);
             if (!Convertor.TryConvert(ref value, _leafProperty.PropertyType)) return;

@@ -172,17 +172,9 @@ namespace Xamarin.Forms
         public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
     }
 
-    public class TextChangedEventArgs : EventArgs
-    {
-        public TextChangedEventArgs(string oldTextValue, string newTextValue) { OldTextValue = oldTextValue; NewTextValue = newTextValue; }
-        public string OldTextValue { get; }
-        public string NewTextValue { get; }
-    }
-
     public class InputView : View
     {
-        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(InputView), null, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)));
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(InputView), null, BindingMode.TwoWay);
         public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(InputView), null);
         public static readonly BindableProperty PlaceholderColorProperty = BindableProperty.Create(nameof(PlaceholderColor), typeof(Color), typeof(InputView), Color.Default);
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(InputView), Color.Default);
@@ -196,20 +188,9 @@ namespace Xamarin.Forms
         [TypeConverter(typeof(FontSizeConverter))]
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
-
-        public event EventHandler<TextChangedEventArgs> TextChanged;
     }
 
-    public class Entry : InputView
-    {
-        public event EventHandler Completed;
-
-        // The user pressed return.
-        public void SendCompleted()
-        {
-            if (IsEnabled) Completed?.Invoke(this, EventArgs.Empty);
-        }
-    }
+    public class Entry : InputView { }
 
     [TypeConverter(typeof(WebViewSourceTypeConverter))]
     public abstract class WebViewSource : BindableObject
@@ -243,11 +224,9 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(TapGestureRecognizer), null);
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TapGestureRecognizer), null);
-        public static readonly BindableProperty NumberOfTapsRequiredProperty = BindableProperty.Create(nameof(NumberOfTapsRequired), typeof(int), typeof(TapGestureRecognizer), 1);
 
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-        public int NumberOfTapsRequired { get => (int)GetValue(NumberOfTapsRequiredProperty); set => SetValue(NumberOfTapsRequiredProperty, value); }
 
         public event EventHandler Tapped;
 
@@ -255,14 +234,8 @@ namespace Xamarin.Forms
         public void SendTapped(View sender)
         {
             Cmd.Run(Command, CommandParameter);
-            Tapped?.Invoke(sender, new TappedEventArgs(CommandParameter));
+            Tapped?.Invoke(sender, EventArgs.Empty);
         }
-    }
-
-    public class TappedEventArgs : EventArgs
-    {
-        public TappedEventArgs(object parameter) { Parameter = parameter; }
-        public object Parameter { get; }
     }
 
     public class MenuItem : Element
@@ -290,13 +263,7 @@ namespace Xamarin.Forms
         }
     }
 
-    public enum ToolbarItemOrder { Default, Primary, Secondary }
-
-    public class ToolbarItem : MenuItem
-    {
-        public ToolbarItemOrder Order { get; set; }
-        public int Priority { get; set; }
-    }
+    public class ToolbarItem : MenuItem { }
 
     public interface IAttachedObject
     {
@@ -306,10 +273,6 @@ namespace Xamarin.Forms
 
     public abstract class Behavior : BindableObject, IAttachedObject
     {
-        internal Behavior(Type associatedType) { AssociatedType = associatedType; }
-
-        protected Type AssociatedType { get; }
-
         void IAttachedObject.AttachTo(BindableObject bindable) => OnAttachedTo(bindable);
         void IAttachedObject.DetachFrom(BindableObject bindable) => OnDetachingFrom(bindable);
 
@@ -319,8 +282,6 @@ namespace Xamarin.Forms
 
     public abstract class Behavior<T> : Behavior where T : BindableObject
     {
-        protected Behavior() : base(typeof(T)) { }
-
         protected override void OnAttachedTo(BindableObject bindable)
         {
             base.OnAttachedTo(bindable);
@@ -339,15 +300,12 @@ namespace Xamarin.Forms
 
     public abstract class TriggerAction
     {
-        internal TriggerAction(Type associatedType) { AssociatedType = associatedType; }
-        protected Type AssociatedType { get; }
         protected abstract void Invoke(object sender);
         internal void DoInvoke(object sender) => Invoke(sender);
     }
 
     public abstract class TriggerAction<T> : TriggerAction where T : BindableObject
     {
-        protected TriggerAction() : base(typeof(T)) { }
         protected override void Invoke(object sender) => Invoke((T)sender);
         protected abstract void Invoke(T sender);
     }

@@ -26,15 +26,12 @@ namespace Xamarin.Forms
             set { _styleId = value; OnPropertyChanged(); }
         }
 
-        public string AutomationId { get; set; }
-
         public Element Parent
         {
             get => _parent;
             set
             {
                 if (_parent == value) return;
-                OnPropertyChanging();
                 _parent = value;
                 if (value != null) SetInheritedBindingContext(this, value.BindingContext);
                 OnParentSet();
@@ -47,16 +44,11 @@ namespace Xamarin.Forms
         public Element TemplatedParent { get; internal set; }
 
         public event EventHandler<ElementEventArgs> ChildAdded;
-        public event EventHandler<ElementEventArgs> ChildRemoved;
 
         // Every child that is shown (the device walks this to print the screen).
         public virtual IReadOnlyList<Element> LogicalChildren => _logical;
 
         protected virtual void OnParentSet() { }
-
-        protected virtual void OnChildAdded(Element child) => ChildAdded?.Invoke(this, new ElementEventArgs(child));
-
-        protected virtual void OnChildRemoved(Element child) => ChildRemoved?.Invoke(this, new ElementEventArgs(child));
 
         internal void AddLogicalChild(Element child, int index = -1)
         {
@@ -68,7 +60,7 @@ namespace Xamarin.Forms
                 _logical = list.ToArray();
             }
             child.Parent = this;
-            OnChildAdded(child);
+            ChildAdded?.Invoke(this, new ElementEventArgs(child));
         }
 
         internal void RemoveLogicalChild(Element child)
@@ -76,7 +68,6 @@ namespace Xamarin.Forms
             if (child == null) return;
             lock (this) _logical = _logical.Where(c => c != child).ToArray();
             if (child.Parent == this) child.Parent = null;
-            OnChildRemoved(child);
         }
 
         protected override void OnBindingContextChanged()
@@ -99,13 +90,6 @@ namespace Xamarin.Forms
         {
             for (var e = Parent; e != null; e = e.Parent) yield return e;
         }
-    }
-
-    public class FocusEventArgs : EventArgs
-    {
-        public FocusEventArgs(VisualElement visualElement, bool isFocused) { VisualElement = visualElement; IsFocused = isFocused; }
-        public VisualElement VisualElement { get; }
-        public bool IsFocused { get; }
     }
 
     [TypeConverter(typeof(VisualTypeConverter))]
@@ -165,7 +149,7 @@ namespace Xamarin.Forms
         public double Height => (double)GetValue(HeightProperty);
         public Rectangle Bounds => new Rectangle(0, 0, Width, Height);
 
-        public event EventHandler<FocusEventArgs> Focused;
+        public event EventHandler Focused;
 
         public ResourceDictionary Resources
         {
@@ -208,7 +192,7 @@ namespace Xamarin.Forms
         // The user focuses the view (a tap into an entry).
         public bool Focus()
         {
-            Focused?.Invoke(this, new FocusEventArgs(this, true));
+            Focused?.Invoke(this, EventArgs.Empty);
             return true;
         }
 

@@ -28,7 +28,6 @@ namespace Xamarin.Forms
     {
         private readonly List<T> _items = new List<T>();
         internal readonly Layout Owner;
-        internal Action<T> Added, Removed;
 
         internal ElementCollection(Layout owner) { Owner = owner; }
 
@@ -47,7 +46,6 @@ namespace Xamarin.Forms
             if (item == null) return;
             lock (_items) _items.Insert(index, item);
             Owner.AddLogicalChild(item, index);
-            Added?.Invoke(item);
             Owner.ChildrenChanged();
         }
 
@@ -57,7 +55,6 @@ namespace Xamarin.Forms
             lock (_items) removed = _items.Remove(item);
             if (!removed) return false;
             Owner.RemoveLogicalChild(item);
-            Removed?.Invoke(item);
             Owner.ChildrenChanged();
             return true;
         }
@@ -81,19 +78,11 @@ namespace Xamarin.Forms
     {
         private readonly ElementCollection<T> _children;
 
-        protected Layout()
-        {
-            _children = CreateChildren();
-            _children.Added = OnAdded;
-            _children.Removed = OnRemoved;
-        }
+        protected Layout() { _children = CreateChildren(); }
 
         internal virtual ElementCollection<T> CreateChildren() => new ElementCollection<T>(this);
 
         public new IList<T> Children => _children;
-
-        protected virtual void OnAdded(T view) { }
-        protected virtual void OnRemoved(T view) { }
     }
 
     public enum StackOrientation { Vertical, Horizontal }
@@ -119,9 +108,8 @@ namespace Xamarin.Forms
         public GridLength Width { get => (GridLength)GetValue(WidthProperty); set => SetValue(WidthProperty, value); }
     }
 
-    public class DefinitionCollection<T> : List<T> where T : BindableObject { }
-    public sealed class RowDefinitionCollection : DefinitionCollection<RowDefinition> { }
-    public sealed class ColumnDefinitionCollection : DefinitionCollection<ColumnDefinition> { }
+    public sealed class RowDefinitionCollection : List<RowDefinition> { }
+    public sealed class ColumnDefinitionCollection : List<ColumnDefinition> { }
 
     public class Grid : Layout<View>
     {
@@ -156,15 +144,12 @@ namespace Xamarin.Forms
 
         public interface IGridList<T> : IList<T> where T : View
         {
-            void Add(View view, int left, int top);
             void Add(View view, int left, int right, int top, int bottom);
         }
 
         private sealed class GridElementCollection : ElementCollection<View>, IGridList<View>
         {
             public GridElementCollection(Layout owner) : base(owner) { }
-
-            public void Add(View view, int left, int top) => Add(view, left, left + 1, top, top + 1);
 
             public void Add(View view, int left, int right, int top, int bottom)
             {
@@ -181,8 +166,7 @@ namespace Xamarin.Forms
     [Flags]
     public enum AbsoluteLayoutFlags
     {
-        None = 0, XProportional = 1, YProportional = 2, WidthProportional = 4, HeightProportional = 8,
-        PositionProportional = 3, SizeProportional = 12, All = ~0
+        None = 0, WidthProportional = 4, HeightProportional = 8, PositionProportional = 3, All = ~0
     }
 
     public class AbsoluteLayout : Layout<View>
@@ -192,9 +176,7 @@ namespace Xamarin.Forms
 
         public static double AutoSize => -1;
 
-        public static Rectangle GetLayoutBounds(BindableObject bindable) => (Rectangle)bindable.GetValue(LayoutBoundsProperty);
         public static void SetLayoutBounds(BindableObject bindable, Rectangle bounds) => bindable.SetValue(LayoutBoundsProperty, bounds);
-        public static AbsoluteLayoutFlags GetLayoutFlags(BindableObject bindable) => (AbsoluteLayoutFlags)bindable.GetValue(LayoutFlagsProperty);
         public static void SetLayoutFlags(BindableObject bindable, AbsoluteLayoutFlags flags) => bindable.SetValue(LayoutFlagsProperty, flags);
 
         internal override ElementCollection<View> CreateChildren() => new AbsoluteElementCollection(this);

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms: ListView (a cell per item from ItemTemplate or a DataTemplateSelector, header,
-// collection change notifications, taps and selection) and its cells.
+// collection change notifications, taps) and its cells.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,17 +33,8 @@ namespace Xamarin.Forms
 
     public class ItemTappedEventArgs : EventArgs
     {
-        public ItemTappedEventArgs(object group, object item, int itemIndex) { Group = group; Item = item; ItemIndex = itemIndex; }
-        public object Group { get; }
+        public ItemTappedEventArgs(object item) { Item = item; }
         public object Item { get; }
-        public int ItemIndex { get; }
-    }
-
-    public class SelectedItemChangedEventArgs : EventArgs
-    {
-        public SelectedItemChangedEventArgs(object selectedItem, int selectedItemIndex) { SelectedItem = selectedItem; SelectedItemIndex = selectedItemIndex; }
-        public object SelectedItem { get; }
-        public int SelectedItemIndex { get; }
     }
 
     public class ListView : View
@@ -56,8 +47,6 @@ namespace Xamarin.Forms
             propertyChanged: (b, o, n) => ((ListView)b).HeaderChanged());
         public static readonly BindableProperty HeaderTemplateProperty = BindableProperty.Create(nameof(HeaderTemplate), typeof(DataTemplate), typeof(ListView), null,
             propertyChanged: (b, o, n) => ((ListView)b).HeaderChanged());
-        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource,
-            propertyChanged: (b, o, n) => ((ListView)b).ItemSelected?.Invoke(b, new SelectedItemChangedEventArgs(n, ((ListView)b).IndexOf(n))));
         public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(ListViewSelectionMode), typeof(ListView), ListViewSelectionMode.Single);
         public static readonly BindableProperty RowHeightProperty = BindableProperty.Create(nameof(RowHeight), typeof(int), typeof(ListView), -1);
         public static readonly BindableProperty HasUnevenRowsProperty = BindableProperty.Create(nameof(HasUnevenRows), typeof(bool), typeof(ListView), false);
@@ -72,7 +61,6 @@ namespace Xamarin.Forms
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public DataTemplate HeaderTemplate { get => (DataTemplate)GetValue(HeaderTemplateProperty); set => SetValue(HeaderTemplateProperty, value); }
-        public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public ListViewSelectionMode SelectionMode { get => (ListViewSelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
         public int RowHeight { get => (int)GetValue(RowHeightProperty); set => SetValue(RowHeightProperty, value); }
         public bool HasUnevenRows { get => (bool)GetValue(HasUnevenRowsProperty); set => SetValue(HasUnevenRowsProperty, value); }
@@ -80,26 +68,20 @@ namespace Xamarin.Forms
         public Color SeparatorColor { get => (Color)GetValue(SeparatorColorProperty); set => SetValue(SeparatorColorProperty, value); }
 
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
-        public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
 
-        // The header element (if any) and one cell per item, in order.
-        public Element HeaderElement => _header;
+        // One cell per item, in order.
         public IReadOnlyList<Cell> Cells => _cells;
 
         // No scrolling: every cell is always listed.
         public void ScrollTo(object item, ScrollToPosition position, bool animated) { }
 
-        // A tap on the row at index (the device and tests call this): selects the item, then raises ItemTapped.
+        // A tap on the row at index (the device and tests call this): raises ItemTapped.
         public void NotifyRowTapped(int index, Cell cell = null)
         {
             var cells = _cells;
             if (cell == null && index >= 0 && index < cells.Length) cell = cells[index];
-            var item = cell?.BindingContext;
-            if (SelectionMode != ListViewSelectionMode.None) SetValueCore(SelectedItemProperty, item, Origin.Local);
-            ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, item, index));
+            ItemTapped?.Invoke(this, new ItemTappedEventArgs(cell?.BindingContext));
         }
-
-        private int IndexOf(object item) => ItemsSource?.Cast<object>().ToList().IndexOf(item) ?? -1;
 
         private void SourceChanged(IEnumerable old, IEnumerable source)
         {

@@ -62,11 +62,7 @@ namespace Xamarin.Forms
         public IList<ToolbarItem> ToolbarItems => _toolbarItems;
         public bool HasAppeared => _appeared;
 
-        public event EventHandler Appearing;
-        public event EventHandler Disappearing;
-
         protected virtual void OnAppearing() { }
-        protected virtual void OnDisappearing() { }
         protected virtual bool OnBackButtonPressed() => false;
 
         // The page (and the page it shows: navigation top, detail) is on screen now.
@@ -75,7 +71,6 @@ namespace Xamarin.Forms
             if (_appeared) return;
             _appeared = true;
             OnAppearing();
-            Appearing?.Invoke(this, EventArgs.Empty);
             ShownChild?.SendAppearing();
         }
 
@@ -84,8 +79,6 @@ namespace Xamarin.Forms
             if (!_appeared) return;
             _appeared = false;
             ShownChild?.SendDisappearing();
-            OnDisappearing();
-            Disappearing?.Invoke(this, EventArgs.Empty);
         }
 
         // The back button: true when the page handled it.
@@ -103,7 +96,7 @@ namespace Xamarin.Forms
             }
         }
 
-        public IPlatformElementConfiguration<T, Page> On<T>() where T : IConfigPlatform => new PlatformElementConfiguration<T, Page>(this);
+        public IPlatformElementConfiguration<T, Page> On<T>() where T : IConfigPlatform => new PlatformElementConfiguration<T, Page>();
     }
 
     [ContentProperty(nameof(Content))]
@@ -138,8 +131,6 @@ namespace Xamarin.Forms
 
         public static View GetTitleView(BindableObject bindable) => (View)bindable.GetValue(TitleViewProperty);
         public static void SetTitleView(BindableObject bindable, View value) => bindable.SetValue(TitleViewProperty, value);
-        public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
-        public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
 
         private Page[] _stack = new Page[0];
 
@@ -294,21 +285,14 @@ namespace Xamarin.Forms
 
         protected virtual void OnStart() { }
         protected virtual void OnSleep() { }
-        protected virtual void OnResume() { }
 
-        // The device starts, backgrounds and resumes the app through these.
+        // The device starts and backgrounds the app through these.
         public void SendStart() => OnStart();
 
         public void SendSleep()
         {
             OnSleep();
             CurrentPageOf(this)?.SendDisappearing();
-        }
-
-        public void SendResume()
-        {
-            OnResume();
-            CurrentPageOf(this)?.SendAppearing();
         }
 
         // The page on screen: from the main page down through the navigation top / detail to a leaf page.
@@ -327,31 +311,19 @@ namespace Xamarin.Forms.PlatformConfiguration
     public sealed class iOS : IConfigPlatform { }
     public sealed class Android : IConfigPlatform { }
 
-    public interface IPlatformElementConfiguration<out TPlatform, out TElement> where TPlatform : IConfigPlatform where TElement : Element
-    {
-        TElement Element { get; }
-    }
+    public interface IPlatformElementConfiguration<out TPlatform, out TElement> where TPlatform : IConfigPlatform where TElement : Element { }
 
     internal sealed class PlatformElementConfiguration<TPlatform, TElement> : IPlatformElementConfiguration<TPlatform, TElement>
-        where TPlatform : IConfigPlatform where TElement : Element
-    {
-        public PlatformElementConfiguration(TElement element) { Element = element; }
-        public TElement Element { get; }
-    }
+        where TPlatform : IConfigPlatform where TElement : Element { }
 }
 
 namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
 {
     using FormsElement = Xamarin.Forms.Page;
 
+    // iOS only: nothing to do on this Android device.
     public static class Page
     {
-        public static readonly BindableProperty UseSafeAreaProperty = BindableProperty.Create("UseSafeArea", typeof(bool), typeof(Page), false);
-
-        public static IPlatformElementConfiguration<iOS, FormsElement> SetUseSafeArea(this IPlatformElementConfiguration<iOS, FormsElement> config, bool value)
-        {
-            config.Element.SetValue(UseSafeAreaProperty, value);
-            return config;
-        }
+        public static IPlatformElementConfiguration<iOS, FormsElement> SetUseSafeArea(this IPlatformElementConfiguration<iOS, FormsElement> config, bool value) => config;
     }
 }

@@ -9,7 +9,6 @@ namespace Xamarin.Forms
 {
     public abstract class TypeConverter
     {
-        public virtual bool CanConvertFrom(Type sourceType) => sourceType == typeof(string);
         public virtual object ConvertFromInvariantString(string value) => throw new NotSupportedException();
     }
 
@@ -38,9 +37,6 @@ namespace Xamarin.Forms
             _set = true;
         }
 
-        public Color(double r, double g, double b) : this(r, g, b, 1) { }
-        public Color(double value) : this(value, value, value, 1) { }
-
         private static double Clamp(double v) => v < 0 ? 0 : v > 1 ? 1 : v;
 
         public double R { get; }
@@ -51,9 +47,7 @@ namespace Xamarin.Forms
         public static Color Default => default(Color);
 
         public static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);
-        public static Color FromRgb(double r, double g, double b) => new Color(r, g, b, 1);
         public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
-        public static Color FromRgba(double r, double g, double b, double a) => new Color(r, g, b, a);
 
         public static Color FromHex(string hex)
         {
@@ -65,8 +59,7 @@ namespace Xamarin.Forms
             return Default;
         }
 
-        public string ToHex() => IsDefault ? "" : $"#{(int)(A * 255):X2}{(int)(R * 255):X2}{(int)(G * 255):X2}{(int)(B * 255):X2}";
-        public override string ToString() => IsDefault ? "Default" : ToHex();
+        public override string ToString() => IsDefault ? "Default" : $"#{(int)(A * 255):X2}{(int)(R * 255):X2}{(int)(G * 255):X2}{(int)(B * 255):X2}";
 
         public static bool operator ==(Color a, Color b) => a.Equals(b);
         public static bool operator !=(Color a, Color b) => !a.Equals(b);
@@ -215,7 +208,7 @@ namespace Xamarin.Forms
     }
 
     public enum TextAlignment { Start, Center, End }
-    public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
+    public enum LineBreakMode { WordWrap, TailTruncation }
 
     [Flags, TypeConverter(typeof(FontAttributesConverter))]
     public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
@@ -227,9 +220,9 @@ namespace Xamarin.Forms
     }
 
     public enum Aspect { AspectFit, AspectFill, Fill }
-    public enum NamedSize { Default, Micro, Small, Medium, Large, Body, Header, Title, Subtitle, Caption }
+    public enum NamedSize { Default, Small, Medium }
 
-    // Font sizes as numbers or names ("Small", "Large"...).
+    // Font sizes as numbers or names ("Small", "Medium").
     public sealed class FontSizeConverter : TypeConverter
     {
         public override object ConvertFromInvariantString(string value)
@@ -241,8 +234,8 @@ namespace Xamarin.Forms
         }
     }
 
-    public enum ScrollToPosition { MakeVisible, Start, Center, End }
+    public enum ScrollToPosition { Start }
     public enum SeparatorVisibility { Default, None }
     public enum ListViewSelectionMode { None, Single }
-    public enum MasterBehavior { Default, Popover, Split, SplitOnLandscape, SplitOnPortrait }
+    public enum MasterBehavior { Default, SplitOnLandscape }
 }

@@ -15,20 +15,15 @@ namespace Xamarin.Forms
         private static readonly Dictionary<Type, ResourceDictionary> s_instances = new Dictionary<Type, ResourceDictionary>();
         private readonly Dictionary<string, object> _inner = new Dictionary<string, object>();
         private ResourceDictionary _mergedInstance;
-        private Uri _source;
 
         public ICollection<ResourceDictionary> MergedDictionaries { get; } = new ObservableCollection<ResourceDictionary>();
 
-        public Uri Source
-        {
-            get => _source;
-            set => _source = value;
-        }
+        public Uri Source { get; set; }
 
         // Finds the compiled dictionary whose XamlResourceId path is `value` (relative to resourcePath) and merges it.
         public void SetAndLoadSource(Uri value, string resourcePath, Assembly assembly, System.Xml.IXmlLineInfo lineInfo)
         {
-            _source = value;
+            Source = value;
             var ids = assembly.GetCustomAttributes<XamlResourceIdAttribute>().Where(a => a.Path != null && typeof(ResourceDictionary).IsAssignableFrom(a.Type)).ToList();
             var uri = Normalize(value.OriginalString);
             var rp = Normalize(resourcePath ?? "");
@@ -126,7 +121,6 @@ namespace Xamarin.Forms
 
         public Type TargetType { get; }
         public Style BasedOn { get; set; }
-        public bool ApplyToDerivedTypes { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
 
         private IEnumerable<Setter> AllSetters => (BasedOn?.AllSetters ?? Enumerable.Empty<Setter>()).Concat(Setters);

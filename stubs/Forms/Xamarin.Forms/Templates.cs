@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms: DataTemplate, ControlTemplate, DataTemplateSelector, and the templated views
-// (TemplatedView, ContentView, ContentPresenter) whose template content knows its TemplatedParent.
+// (TemplatedView, ContentView) whose template content knows its TemplatedParent.
 using System;
 using System.Collections.Generic;
 
@@ -13,8 +13,6 @@ namespace Xamarin.Forms
     public class ElementTemplate : IDataTemplate
     {
         protected ElementTemplate() { }
-
-        protected ElementTemplate(Type type) : this(() => Activator.CreateInstance(type)) { }
 
         protected ElementTemplate(Func<object> loadTemplate) { LoadTemplate = loadTemplate; }
 
@@ -30,7 +28,6 @@ namespace Xamarin.Forms
     public class DataTemplate : ElementTemplate
     {
         public DataTemplate() { }
-        public DataTemplate(Type type) : base(type) { }
         public DataTemplate(Func<object> loadTemplate) : base(loadTemplate) { }
     }
 
@@ -109,7 +106,7 @@ namespace Xamarin.Forms
             ContentChanged();
         }
 
-        // Without a template the content is shown directly; with one, a ContentPresenter shows it.
+        // Without a template the content is shown directly; with one, only the template's content is.
         internal override void ContentChanged()
         {
             var content = Content;
@@ -118,10 +115,7 @@ namespace Xamarin.Forms
                 if (content != null && content.Parent != this) AddLogicalChild(content);
             }
             else if (content != null && content.Parent == this) RemoveLogicalChild(content);
-            Presenter?.Refresh();
         }
-
-        internal ContentPresenter Presenter;
 
         internal override IEnumerable<Element> LogicalChildrenAll
         {
@@ -130,38 +124,6 @@ namespace Xamarin.Forms
                 foreach (var c in base.LogicalChildrenAll) yield return c;
                 if (TemplateRoot != null && Content != null && Content.Parent == null) yield return Content;
             }
-        }
-    }
-
-    public class ContentPresenter : Layout
-    {
-        public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentPresenter), null,
-            propertyChanged: (b, o, n) =>
-            {
-                var p = (ContentPresenter)b;
-                if (o is View ov && ov.Parent == p) p.RemoveLogicalChild(ov);
-                if (n is View nv) p.AddLogicalChild(nv);
-            });
-
-        public View Content
-        {
-            get => (View)GetValue(ContentProperty);
-            set => SetValue(ContentProperty, value);
-        }
-
-        protected override void OnParentSet()
-        {
-            base.OnParentSet();
-            Refresh();
-        }
-
-        internal void Refresh()
-        {
-            ContentView owner = null;
-            for (Element e = this; e != null && owner == null; e = e.Parent) owner = e.TemplatedParent as ContentView;
-            if (owner == null) return;
-            owner.Presenter = this;
-            if (Content != owner.Content) SetValueCore(ContentProperty, owner.Content, Origin.Style);
         }
     }
 }

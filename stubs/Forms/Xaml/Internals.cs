@@ -43,34 +43,15 @@ namespace Xamarin.Forms.Xaml.Internals
         }
     }
 
-    public class XmlNamespaceResolver : IXmlNamespaceResolver
+    // The app's compiled XAML registers a type resolver over its namespaces; no markup extension here asks for it.
+    public class XmlNamespaceResolver
     {
-        readonly Dictionary<string, string> _namespaces = new Dictionary<string, string>();
-
-        public void Add(string prefix, string ns) => _namespaces[prefix] = ns;
-        public IDictionary<string, string> GetNamespacesInScope(XmlNamespaceScope scope) => _namespaces;
-        public string LookupNamespace(string prefix) => _namespaces.TryGetValue(prefix ?? "", out var ns) ? ns : null;
-        public string LookupPrefix(string namespaceName) => _namespaces.FirstOrDefault(p => p.Value == namespaceName).Key;
+        public void Add(string prefix, string ns) { }
     }
 
-    // Resolves "prefix:Type" (or "Type" in the default namespace) through the XAML namespaces.
     public class XamlTypeResolver : IXamlTypeResolver
     {
-        readonly IXmlNamespaceResolver _namespaceResolver;
-
-        public XamlTypeResolver(IXmlNamespaceResolver namespaceResolver, Assembly currentAssembly) => _namespaceResolver = namespaceResolver;
-
-        public Type Resolve(string qualifiedTypeName, IServiceProvider serviceProvider = null) =>
-            TryResolve(qualifiedTypeName, out var type) ? type : throw new XamlParseException($"Type {qualifiedTypeName} not found",
-                (serviceProvider?.GetService(typeof(IXmlLineInfoProvider)) as IXmlLineInfoProvider)?.XmlLineInfo);
-
-        public bool TryResolve(string qualifiedTypeName, out Type type)
-        {
-            var i = qualifiedTypeName.IndexOf(':');
-            var ns = _namespaceResolver.LookupNamespace(i < 0 ? "" : qualifiedTypeName.Substring(0, i));
-            type = ns == null ? null : XamlLoader.FindType(ns, qualifiedTypeName.Substring(i + 1));
-            return type != null;
-        }
+        public XamlTypeResolver(XmlNamespaceResolver namespaceResolver, Assembly currentAssembly) { }
     }
 
     public class XmlLineInfoProvider : IXmlLineInfoProvider

@@ -30,21 +30,12 @@ namespace Xamarin.Forms.Xaml
         System.Collections.Generic.IEnumerable<object> ParentObjects { get; }
     }
 
-    public interface IRootObjectProvider
-    {
-        object RootObject { get; }
-    }
-
     public interface IReferenceProvider
     {
         object FindByName(string name);
     }
 
-    public interface IXamlTypeResolver
-    {
-        Type Resolve(string qualifiedTypeName, IServiceProvider serviceProvider = null);
-        bool TryResolve(string qualifiedTypeName, out Type type);
-    }
+    public interface IXamlTypeResolver { }
 
     public interface IXmlLineInfoProvider
     {
@@ -86,11 +77,7 @@ namespace Xamarin.Forms.Xaml
         public string Path { get; set; }
         public Type Type { get; set; }
 
-        static XamlResourceIdAttribute[] All(Assembly assembly) => assembly.GetCustomAttributes<XamlResourceIdAttribute>().ToArray();
-        public static XamlResourceIdAttribute ForType(Type type) => All(type.Assembly).FirstOrDefault(a => a.Type == type);
-        public static string GetResourceIdForType(Type type) => ForType(type)?.ResourceId;
-        public static string GetPathForType(Type type) => ForType(type)?.Path;
-        public static Type GetTypeForPath(Assembly assembly, string path) => All(assembly).FirstOrDefault(a => a.Path == path)?.Type;
+        public static XamlResourceIdAttribute ForType(Type type) => type.Assembly.GetCustomAttributes<XamlResourceIdAttribute>().FirstOrDefault(a => a.Type == type);
     }
 
     [ContentProperty(nameof(Path))]

@@ -32,7 +32,7 @@ namespace Xamarin.Forms.Xaml
         }
     }
 
-    sealed class XamlLoader : IRootObjectProvider
+    sealed class XamlLoader
     {
         const string X = "http://schemas.microsoft.com/winfx/2009/xaml", Forms = "http://xamarin.com/schemas/2014/forms", Prism = "http://prismlibrary.com";
         const BindingFlags Static = BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy;
@@ -109,18 +109,12 @@ namespace Xamarin.Forms.Xaml
             var local = e.Name.LocalName;
             if (ns == X)
             {
-                switch (local)
-                {
-                    case "Null": return null;
-                    case "Array":
-                        var itemType = ValueOf(e.Attribute("Type"), typeof(Type), null, up, e) as Type ?? typeof(object);
-                        var items = e.Elements().Where(c => IsXamlNamespace(c.Name.NamespaceName)).Select(c => Build(c, up)).ToArray();
-                        var array = Array.CreateInstance(itemType, items.Length);
-                        Array.Copy(items, array, items.Length);
-                        return array;
-                    case "Type": return ResolveTypeName(((string)e.Attribute("TypeName") ?? e.Value).Trim(), e, e);
-                    default: return Convert(e.Value, FindType(X, local) ?? throw Error($"Unknown x:{local}", e), null, null, e, e);
-                }
+                if (local != "Array") throw Error($"Unknown x:{local}", e);
+                var itemType = ValueOf(e.Attribute("Type"), typeof(Type), null, up, e) as Type ?? typeof(object);
+                var items = e.Elements().Where(c => IsXamlNamespace(c.Name.NamespaceName)).Select(c => Build(c, up)).ToArray();
+                var array = Array.CreateInstance(itemType, items.Length);
+                Array.Copy(items, array, items.Length);
+                return array;
             }
             var typeArgs = ((string)e.Attribute(XName.Get("TypeArguments", X)))?.Split(',').Select(a => ResolveTypeName(a.Trim(), e, e)).ToArray();
             if (ns == Forms && local == "OnPlatform") return OnPlatform(e, typeArgs?[0] ?? typeof(object), up);
@@ -131,7 +125,7 @@ namespace Xamarin.Forms.Xaml
             var ctx = new Ctx { Value = obj, Up = up, Scope = newScope ?? up.Scope, Pending = up.Pending };
             if (newScope != null && obj is BindableObject bindable) NameScope.SetNameScope(bindable, newScope);
             Fill(e, obj, ctx, skip);
-            return obj is IMarkupExtension extension ? extension.ProvideValue(Services(up.Value, null, up, e, e)) : obj;
+            return obj is IMarkupExtension extension ? extension.ProvideValue(Services(up.Value, null, up, e)) : obj;
         }
 
         // A parameterless constructor, or one whose parameters are named by attributes (Style(Type targetType)).
@@ -358,23 +352,16 @@ namespace Xamarin.Forms.Xaml
         {
             var on = e.Elements().FirstOrDefault(c => c.Name.LocalName == "On"
                 && ((string)c.Attribute("Platform") ?? "").Split(',').Select(p => p.Trim()).Contains(Device.RuntimePlatform));
-            if (on == null) return e.Attribute("Default") != null ? ValueOf(e.Attribute("Default"), type, null, up, e) : type.IsValueType ? Activator.CreateInstance(type) : null;
-            var child = ChildElements(on).FirstOrDefault();
-            return child != null ? Build(child, up) : ValueOf(on.Attribute("Value"), type, null, up, on);
+            return on != null ? ValueOf(on.Attribute("Value"), type, null, up, on) : type.IsValueType ? Activator.CreateInstance(type) : null;
         }
 
-        XamlServiceProvider Services(object target, object property, Ctx ctx, IXmlLineInfo info, XElement e)
+        XamlServiceProvider Services(object target, object property, Ctx ctx, IXmlLineInfo info)
         {
             var services = new XamlServiceProvider();
             var valueTarget = new SimpleValueTargetProvider(new[] { target }.Concat(ctx.Chain().Where(v => v != target)).ToArray(), property, ctx.Scope);
             services.Add(typeof(IProvideValueTarget), valueTarget);
             services.Add(typeof(IReferenceProvider), valueTarget);
-            var namespaces = new XmlNamespaceResolver();
-            foreach (var a in e.AncestorsAndSelf().Reverse().SelectMany(x => x.Attributes()).Where(a => a.IsNamespaceDeclaration))
-                namespaces.Add(a.Name.NamespaceName == "" ? "" : a.Name.LocalName, a.Value);
-            services.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(namespaces, _assembly));
             services.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(info));
-            services.Add(typeof(IRootObjectProvider), this);
             return services;
         }
 
@@ -434,16 +421,7 @@ namespace Xamarin.Forms.Xaml
                 ?? throw Error($"Unknown prefix in {name}", info);
             var local = name.Substring(colon + 1);
             object Arg(string key) => args.FirstOrDefault(a => a.Key == key).Value ?? args.FirstOrDefault(a => a.Key == null).Value;
-            if (ns == X && local == "Null") return null;
             if (ns == X && local == "Type") return Arg("TypeName") is string typeName ? ResolveTypeName(typeName, e, info) : Arg("TypeName");
-            if (ns == X && local == "Static")
-            {
-                var member = (string)Arg("Member");
-                var dot = member.LastIndexOf('.');
-                var type = ResolveTypeName(member.Substring(0, dot), e, info);
-                var field = type.GetField(member.Substring(dot + 1), Static);
-                return field != null ? field.GetValue(null) : type.GetProperty(member.Substring(dot + 1), Static)?.GetValue(null) ?? throw Error($"No static member {member}", info);
-            }
             if (ns == Forms && local == "OnPlatform")
                 return args.FirstOrDefault(a => a.Key == Device.RuntimePlatform).Value ?? args.FirstOrDefault(a => a.Key == "Default").Value;
             var extensionType = FindType(ns, local + "Extension") ?? FindType(ns, local) ?? throw Error($"Markup extension {name} not found", info);
@@ -455,7 +433,7 @@ namespace Xamarin.Forms.Xaml
                 p.SetValue(extension, value is string s ? Convert(s, p.PropertyType, p, extension, info, e) : value);
             }
             if (!(extension is IMarkupExtension markup)) throw Error($"{name} is not a markup extension", info);
-            return markup.ProvideValue(Services(target, property, ctx, info, e));
+            return markup.ProvideValue(Services(target, property, ctx, info));
         }
 
         // A XAML string as a value of `type`: [TypeConverter]s, enums (and flag lists), named font sizes, primitives,
@@ -477,7 +455,6 @@ namespace Xamarin.Forms.Xaml
                 if (t.IsPrimitive || t == typeof(decimal)) return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
                 if (t == typeof(Type)) return ResolveTypeName(s, e, info);
                 if (t == typeof(Uri)) return new Uri(s, UriKind.RelativeOrAbsolute);
-                if (t == typeof(TimeSpan)) return TimeSpan.Parse(s, CultureInfo.InvariantCulture);
                 var named = t.GetField(s, Static)?.GetValue(null) ?? t.GetProperty(s, Static)?.GetValue(null);
                 if (named != null && t.IsInstanceOfType(named)) return named;
                 if (t == typeof(GridLength) && s.EndsWith("*"))
