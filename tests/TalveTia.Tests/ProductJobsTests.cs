@@ -67,6 +67,7 @@ namespace TalveTia.Tests
             var screen = phone.Send("tap MONTASIO");
             foreach (var shown in new[] { "montasio.jpg", "-20", "MONTASIO STAGIONATO", "Lo trovi a 0.1 Km", "€ 18,50", "€ 14,80", "Montasio stagionato 12 mesi.", "Chiama", "Naviga" })
                 Assert.Contains(shown, screen);
+            Assert.DoesNotContain("<", screen);
             screen = phone.Send("tap PRODUTTORE");
             foreach (var shown in new[] { "LATTERIA FRIULANA", "Formaggi di latte crudo dei nostri pascoli.", "(pin: Latteria Friulana)", "[(image: share)]", "Da noi puoi trovare:", "FRICO CROCCANTE" })
                 Assert.Contains(shown, screen);
@@ -143,6 +144,11 @@ namespace TalveTia.Tests
             phone.Send("tap filters");
             phone.Send("tap PREFERITI");
             Assert.Contains("Cerca su TalveTia", phone.Send("tap search"));
+            phone = new Phone(DeviceHost.DataDirectory);
+            phone.Start();
+            phone.Send("tap filters");
+            phone.Send("tap PREFERITI");
+            Assert.Contains("MONTASIO", phone.Send("tap PRODUTTORE"));
         }
 
         [Fact]

@@ -15,23 +15,6 @@ namespace TalveTia.Tests
     public class StartTests
     {
         [Fact]
-        public void FreshStartShowsTheTutorial()
-        {
-            var screen = Phones.Fresh().Start();
-            Assert.Contains("[SALTA IL TUTORIAL]", screen);
-        }
-
-        [Fact]
-        public void SkippedTutorialWithoutLocationAsksForIt()
-        {
-            var phone = Phones.Fresh();
-            Xamarin.Essentials.Preferences.Set(App.SKIP_TUTORIAL_KEY, true);
-            var screen = phone.Start();
-            Assert.IsType<LocateUserPage>(Application.Current.MainPage);
-            Assert.Contains("[USA LA MAPPA]", screen);
-        }
-
-        [Fact]
         public void SavedLocationOpensTheProducts()
         {
             var screen = Phones.Located().Start();

@@ -85,11 +85,6 @@ namespace Xamarin.Forms
             UnapplyBindings();
             foreach (var c in LogicalChildrenAll) c.Discard();
         }
-
-        internal IEnumerable<Element> Ancestors()
-        {
-            for (var e = Parent; e != null; e = e.Parent) yield return e;
-        }
     }
 
     [TypeConverter(typeof(VisualTypeConverter))]

@@ -81,6 +81,7 @@ namespace TalveTia.ViewModels
 			ToggleProducerFavorite = new DelegateCommand(() =>
 			{
 				Producer.IsPreferred = !Producer.IsPreferred;
+				DataManager.SaveFavourites();
 				try { GoogleAnalytics.Current.Tracker.SendEvent("Producer", Producer.IsPreferred ? "AddFavorite" : "RemoveFavorite", Producer.Name ?? "", Producer.IdLong); } catch { }
 				return;
 			});

@@ -64,6 +64,7 @@ namespace TalveTia.ViewModels
             ToggleProducerFavorite = new DelegateCommand(() =>
             {
                 Producer.IsPreferred = !Producer.IsPreferred;
+                DataManager.SaveFavourites();
             });
         }
 
