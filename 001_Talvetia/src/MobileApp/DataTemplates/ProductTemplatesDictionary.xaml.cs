@@ -250,11 +250,11 @@ namespace __XamlGeneratedCode__ {
                 object value;
                 foreach (var parent in parentValues) {
                     if (parent is ResourceDictionary dictionary && dictionary.TryGetValue(key, out value))
-                        return value;
+                        return PlatformValue(value);
                     if (parent is VisualElement element && element.Resources != null && element.Resources.TryGetValue(key, out value))
-                        return value;
+                        return PlatformValue(value);
                 }
-                return Application.Current.Resources[key];
+                return PlatformValue(Application.Current.Resources[key]);
             }
         }
     }

@@ -240,7 +240,7 @@ namespace __XamlGeneratedCode__
             private static object FindResource(string key)
             {
                 Application.Current.Resources.TryGetValue(key, out var value);
-                return value;
+                return PlatformValue(value);
             }
         }
     }

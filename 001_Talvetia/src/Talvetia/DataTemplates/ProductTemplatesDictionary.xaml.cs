@@ -278,10 +278,13 @@ namespace __XamlGeneratedCode__ {
         private object FindStaticResource(string key)
         {
             if (TryGetValue(key, out var value))
-                return value;
+                return PlatformValue(value);
             if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out value))
-                return value;
+                return PlatformValue(value);
             return null;
         }
+
+        // As StaticResource does, a resource kept as OnPlatform<string> gives the running platform's value.
+        private static object PlatformValue(object value) => value is OnPlatform<string> platformValue ? (string)platformValue : value;
     }
 }

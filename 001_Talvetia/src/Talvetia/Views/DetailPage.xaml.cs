@@ -445,11 +445,11 @@ namespace TalveTia.Views
 			{
 				if (Resources.TryGetValue(key, out var value))
 				{
-					return value;
+					return value is OnPlatform<string> platformValue ? (string)platformValue : value;
 				}
 				if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out value))
 				{
-					return value;
+					return value is OnPlatform<string> platformValue ? (string)platformValue : value;
 				}
 				throw new KeyNotFoundException($"StaticResource not found for key {key}");
 			}

@@ -183,12 +183,12 @@ namespace __XamlGeneratedCode__
                     {
                         ResourceDictionary resources = parent is VisualElement element ? element.Resources : parent as ResourceDictionary;
                         if (resources != null && resources.TryGetValue(key, out object value))
-                            return value;
+                            return PlatformValue(value);
                     }
                 }
 
                 if (Application.Current != null && Application.Current.Resources != null && Application.Current.Resources.TryGetValue(key, out object applicationValue))
-                    return applicationValue;
+                    return PlatformValue(applicationValue);
 
                 throw new KeyNotFoundException($"StaticResource not found for key {key}");
             }

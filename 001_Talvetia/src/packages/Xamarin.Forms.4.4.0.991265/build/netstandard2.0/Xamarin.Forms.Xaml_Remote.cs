@@ -194,10 +194,10 @@ namespace __XamlGeneratedCode__ {
 					if (resources == null && parent is IResourcesProvider provider && provider.IsResourcesCreated)
 						resources = provider.Resources;
 					if (resources != null && resources.TryGetValue(key, out var value))
-						return value;
+						return PlatformValue(value);
 				}
 				if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out var appValue))
-					return appValue;
+					return PlatformValue(appValue);
 				throw new KeyNotFoundException($"StaticResource not found for key {key}");
 			}
 		}
