@@ -1,6 +1,11 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using Prism;
 using TalveTia.Device;
+using TalveTia.Interfaces;
+using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
 
@@ -60,10 +65,18 @@ namespace TalveTia.Tests
             Assert.Equal(1, screen.Split('\n').Count(l => l.Contains("preferred_rgb")));
         }
 
+        // How many handlers the app's service T holds on its event.
+        private static int Listeners<T>(string name)
+        {
+            var service = ((PrismApplicationBase)Application.Current).Container.Resolve<T>();
+            return (service.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service) as Delegate)?.GetInvocationList().Length ?? 0;
+        }
+
         [Fact]
         public void ProductDetailShowsTheProductAndItsProducer()
         {
             var phone = Phones.Started();
+            var listeners = (Listeners<IDataManager>("ProductsListChanged"), Listeners<IGeolocationManager>("CurrentLocationChanged"));
             var screen = phone.Send("tap MONTASIO");
             foreach (var shown in new[] { "montasio.jpg", "-20", "MONTASIO STAGIONATO", "Lo trovi a 0.1 Km", "€ 18,50", "€ 14,80", "Montasio stagionato 12 mesi.", "Chiama", "Naviga" })
                 Assert.Contains(shown, screen);
@@ -76,6 +89,9 @@ namespace TalveTia.Tests
             phone.Send("tap facebook");
             phone.Send("tap instagram");
             Assert.Equal(new[] { "uri: https://www.facebook.com/latteriafriulana", "uri: https://www.instagram.com/latteriafriulana" }, phone.Opened);
+            phone.Send("back");
+            // The closed detail page's view model no longer listens to the app's managers.
+            Assert.Equal(listeners, (Listeners<IDataManager>("ProductsListChanged"), Listeners<IGeolocationManager>("CurrentLocationChanged")));
         }
 
         [Fact]

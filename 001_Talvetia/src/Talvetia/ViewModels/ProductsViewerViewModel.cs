@@ -196,6 +196,11 @@ namespace TalveTia.ViewModels
             base.OnNavigatingTo(parameters);
             DataManager.ProductsListChanged += OnProductsListChanged;
         }
+        public override void Destroy()
+        {
+            base.Destroy();
+            DataManager.ProductsListChanged -= OnProductsListChanged;
+        }
         ~ProductsViewerViewModel()
         {
             DataManager.ProductsListChanged -= OnProductsListChanged;

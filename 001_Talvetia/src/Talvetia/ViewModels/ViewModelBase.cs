@@ -133,6 +133,7 @@ namespace TalveTia.ViewModels
 
         public virtual void Destroy()
         {
+            GeolocationManager.CurrentLocationChanged -= SetTitle;
         }
 
         protected async Task NonRepeatableNavigateAsync(string destination, INavigationParameters parameters = null)
