@@ -109,6 +109,8 @@ namespace TalveTia.Tests
             Assert.Equal("Offerte@0,0,1x2 a@1,0,1x1 lungo@2,0,1x2 b@3,0,1x1 c@3,1,1x1 lunghissimo@4,0,2x2 d@6,0,1x1", Cells(list));
             list.ItemsSource = new List<string>();
             Assert.Equal("Nessun prodotto@0,0,1x2", Cells(list));
+            typeof(Layout).GetMethod("InvalidateLayout", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, null);
+            Assert.Equal("Nessun prodotto@0,0,1x2", Cells(list));
         }
 
         static View Cell(string name, string bound, object context)

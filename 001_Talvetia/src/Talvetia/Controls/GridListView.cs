@@ -166,7 +166,7 @@ namespace TalveTia.Controls
         protected override void InvalidateLayout()
         {
             base.InvalidateLayout();
-            InvalidateGrid();
+            ItemSourceChanged(this, null, ItemsSource);
         }
     }
 }
