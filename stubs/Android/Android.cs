@@ -131,6 +131,17 @@ namespace Android.Graphics
             throw new Java.Lang.RuntimeException("Font asset not found " + path);
 
         public static Typeface Create(string familyName, TypefaceStyle style) => new Typeface();
+
+        public static Typeface Create(Typeface family, TypefaceStyle style) => new Typeface { Style = style };
+
+        public TypefaceStyle Style { get; private set; }
+    }
+
+    public class Paint : Java.Lang.Object
+    {
+        public Typeface Typeface { get; private set; }
+
+        public Typeface SetTypeface(Typeface typeface) => Typeface = typeface;
     }
 
     public record struct Color(byte R, byte G, byte B, byte A);

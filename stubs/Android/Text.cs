@@ -17,6 +17,8 @@ namespace Android.Text
 
     public interface ISpanned : ICharSequence { }
 
+    public class TextPaint : Paint { }
+
     public class SpannableString : Object, ISpanned
     {
         private readonly string _text;
@@ -110,6 +112,11 @@ namespace Android.Text.Style
     public class TypefaceSpan : Object
     {
         public TypefaceSpan(string family) { }
+
+        // Nothing draws text here: no paint reaches a span.
+        public virtual void UpdateDrawState(TextPaint ds) { }
+
+        public virtual void UpdateMeasureState(TextPaint paint) { }
     }
 }
 

@@ -1,5 +1,6 @@
 using System;
 using Android.Graphics;
+using Android.Text;
 using Android.Text.Style;
 using TalveTia.Droid;
 
@@ -15,5 +16,9 @@ namespace TalveTia.Droid.CustomRenderers
             this.fontFamily = fontFamily;
             this.p = p;
         }
+
+        public override void UpdateDrawState(TextPaint ds) => ds.SetTypeface(Typeface.Create((Typeface)p, ds.Typeface?.Style ?? TypefaceStyle.Normal));
+
+        public override void UpdateMeasureState(TextPaint paint) => paint.SetTypeface(Typeface.Create((Typeface)p, paint.Typeface?.Style ?? TypefaceStyle.Normal));
     }
 }
