@@ -195,7 +195,7 @@ namespace UXForms
         {
             base.OnParentSet();
             var p = Parent as View;
-            if (p != null && RelativeSize != -1)
+            if (p != null && RelativeSize != -1 && p.Width >= 0)
             {
                 this.WidthRequest = p.Width * RelativeSize;
             }
