@@ -49,8 +49,13 @@ namespace TalveTia.Tests
             Assert.Equal(0, Pixel(view, 1, 58).Alpha);
             Assert.Equal(SKColors.Blue, Pixel(view, 0, 0));
             // A relative width follows a parent that has its width, and waits for one that has none yet.
-            var (half, early) = Ui(() => (new UXView { RelativeSize = 0.5 }, new UXView { RelativeSize = 0.5 }));
-            Ui(() => { ((Grid)view).Children.Add(half); new StackLayout().Children.Add(early); return 0; });
+            var (half, early) = Ui(() =>
+            {
+                var (h, e) = (new UXView { RelativeSize = 0.5 }, new UXView { RelativeSize = 0.5 });
+                ((Grid)view).Children.Add(h);
+                new StackLayout().Children.Add(e);
+                return (h, e);
+            });
             Assert.Equal(50, half.WidthRequest);
             Assert.Equal(-1, early.WidthRequest);
         }
