@@ -413,8 +413,8 @@ namespace TalveTia.Views
 			productsList.SetBinding(VisualElement.IsVisibleProperty, new Binding("SelectedTab", converter: (IValueConverter)FindResource("stringComparer"), converterParameter: "1"));
 			productsList.HeaderTemplate = new DataTemplate(() =>
 			{
-				// the producer card: Views/DetailPage.xaml
-				using (var reader = new System.IO.StreamReader(typeof(DetailPage).Assembly.GetManifestResourceStream("Views/DetailPage.xaml")))
+				// the producer card: Views/DetailPageProducerCard.xaml
+				using (var reader = new System.IO.StreamReader(typeof(DetailPage).Assembly.GetManifestResourceStream("Views/DetailPageProducerCard.xaml")))
 				{
 					var producerCard = new ContentView().LoadFromXaml(reader.ReadToEnd());
 					producerCard.FindByName<CustomMap>("producerMap").ItemTemplate = CreatePinTemplate();
