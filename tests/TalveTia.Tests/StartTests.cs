@@ -71,7 +71,7 @@ namespace TalveTia.Tests
             {
                 var data = Data<IDataManager>();
                 var product = data.GetProduct(productId).Result;
-                var dictionary = new __XamlGeneratedCode__.__Type6e3f8428770a41ab9a80a52425abbd27();
+                var dictionary = new TalveTia.DataTemplates.ProductTemplatesDictionary();
                 var card = new ContentView
                 {
                     BindingContext = new TemplateAdapter

@@ -1,48 +1,47 @@
-namespace __XamlGeneratedCode__ {
+namespace TalveTia.DataTemplates {
     using Xamarin.Forms;
     using Xamarin.Forms.Internals;
     using TalveTia.Converters;
-    using TalveTia.DataTemplates;
     
     
-    public partial class __Type6e3f8428770a41ab9a80a52425abbd27 : global::Xamarin.Forms.ResourceDictionary {
+    public partial class ProductTemplatesDictionary : global::Xamarin.Forms.ResourceDictionary {
         
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private void InitializeComponent() {
             ControlTemplate productBigTemplate = new ControlTemplate();
-            ((IDataTemplate)productBigTemplate).LoadTemplate = new f {
+            ((IDataTemplate)productBigTemplate).LoadTemplate = new ProductBigTemplateLoader {
                 parentValues = new object[] { productBigTemplate, this },
                 root = this,
             }.LoadDataTemplate;
             this.Add("productBigTemplate", productBigTemplate);
 
             ControlTemplate productMediumTemplate = new ControlTemplate();
-            ((IDataTemplate)productMediumTemplate).LoadTemplate = new g {
+            ((IDataTemplate)productMediumTemplate).LoadTemplate = new ProductMediumTemplateLoader {
                 parentValues = new object[] { productMediumTemplate, this },
                 root = this,
             }.LoadDataTemplate;
             this.Add("productMediumTemplate", productMediumTemplate);
 
             ControlTemplate productSmallTemplate = new ControlTemplate();
-            ((IDataTemplate)productSmallTemplate).LoadTemplate = new h {
+            ((IDataTemplate)productSmallTemplate).LoadTemplate = new ProductSmallTemplateLoader {
                 parentValues = new object[] { productSmallTemplate, this },
                 root = this,
             }.LoadDataTemplate;
             this.Add("productSmallTemplate", productSmallTemplate);
 
             ControlTemplate productEshopBigTemplate = new ControlTemplate();
-            ((IDataTemplate)productEshopBigTemplate).LoadTemplate = LoadProductCardTemplate;
+            ((IDataTemplate)productEshopBigTemplate).LoadTemplate = LoadProductEshopBigTemplate;
             this.Add("productEshopBigTemplate", productEshopBigTemplate);
 
             ControlTemplate productEshopMediumTemplate = new ControlTemplate();
-            ((IDataTemplate)productEshopMediumTemplate).LoadTemplate = new ProductCardTemplate {
+            ((IDataTemplate)productEshopMediumTemplate).LoadTemplate = new ProductEshopMediumTemplateLoader {
                 parentValues = new object[] { productEshopMediumTemplate, this },
                 root = this,
             }.LoadDataTemplate;
             this.Add("productEshopMediumTemplate", productEshopMediumTemplate);
 
             ControlTemplate productEshopSmallTemplate = new ControlTemplate();
-            ((IDataTemplate)productEshopSmallTemplate).LoadTemplate = new k {
+            ((IDataTemplate)productEshopSmallTemplate).LoadTemplate = new ProductEshopSmallTemplateLoader {
                 parentValues = new object[] { productEshopSmallTemplate, this },
                 root = this,
             }.LoadDataTemplate;

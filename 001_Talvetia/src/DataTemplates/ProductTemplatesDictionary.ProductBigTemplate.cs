@@ -1,9 +1,9 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace __XamlGeneratedCode__ {
-    public partial class __Type6e3f8428770a41ab9a80a52425abbd27 : ResourceDictionary {
-        private sealed partial class f {
+namespace TalveTia.DataTemplates {
+    public partial class ProductTemplatesDictionary : ResourceDictionary {
+        private sealed partial class ProductBigTemplateLoader {
             internal object LoadDataTemplate() {
                 var layout = new AbsoluteLayout();
                 layout.SetBinding(BindableObject.BindingContextProperty, new Binding("BindingContext", source: RelativeBindingSource.TemplatedParent));

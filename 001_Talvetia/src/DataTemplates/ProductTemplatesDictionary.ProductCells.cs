@@ -1,9 +1,9 @@
-namespace __XamlGeneratedCode__ {
+namespace TalveTia.DataTemplates {
     using Xamarin.Forms;
     using TalveTia.Controls;
     
     
-    public partial class __Type6e3f8428770a41ab9a80a52425abbd27 : ResourceDictionary {
+    public partial class ProductTemplatesDictionary : ResourceDictionary {
         
         private const string ControlTemplateConverterKey = "cnvControlTemplate";
         

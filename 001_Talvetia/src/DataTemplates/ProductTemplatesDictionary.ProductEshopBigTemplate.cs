@@ -5,10 +5,10 @@ using TalveTia.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace __XamlGeneratedCode__ {
-    public partial class __Type6e3f8428770a41ab9a80a52425abbd27 : global::Xamarin.Forms.ResourceDictionary {
+namespace TalveTia.DataTemplates {
+    public partial class ProductTemplatesDictionary : global::Xamarin.Forms.ResourceDictionary {
 
-        private object LoadProductCardTemplate()
+        private object LoadProductEshopBigTemplate()
         {
             var card = new AbsoluteLayout();
             card.SetBinding(BindableObject.BindingContextProperty, new Binding("BindingContext", source: RelativeBindingSource.TemplatedParent));

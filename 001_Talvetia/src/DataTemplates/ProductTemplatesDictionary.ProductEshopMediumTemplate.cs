@@ -5,13 +5,12 @@ using FFImageLoading.Forms;
 using AiForms.Effects;
 using TalveTia.Controls;
 using TalveTia.Converters;
-using TalveTia.DataTemplates;
 
-namespace __XamlGeneratedCode__
+namespace TalveTia.DataTemplates
 {
-    public partial class __Type6e3f8428770a41ab9a80a52425abbd27
+    public partial class ProductTemplatesDictionary
     {
-        private sealed partial class ProductCardTemplate
+        private sealed partial class ProductEshopMediumTemplateLoader
         {
             internal object LoadDataTemplate()
             {

@@ -5,11 +5,11 @@ using TalveTia.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace __XamlGeneratedCode__
+namespace TalveTia.DataTemplates
 {
-    public partial class __Type6e3f8428770a41ab9a80a52425abbd27 : ResourceDictionary
+    public partial class ProductTemplatesDictionary : ResourceDictionary
     {
-        private sealed partial class k
+        private sealed partial class ProductEshopSmallTemplateLoader
         {
             internal object LoadDataTemplate()
             {

@@ -1,4 +1,4 @@
-namespace __XamlGeneratedCode__ {
+namespace TalveTia.DataTemplates {
     using System;
     using System.Reflection;
     using Xamarin.Forms;
@@ -8,8 +8,8 @@ namespace __XamlGeneratedCode__ {
     using Xamarin.Forms.Internals;
     
     
-    public partial class __Type6e3f8428770a41ab9a80a52425abbd27 : global::Xamarin.Forms.ResourceDictionary {
-        private sealed partial class g {
+    public partial class ProductTemplatesDictionary : global::Xamarin.Forms.ResourceDictionary {
+        private sealed partial class ProductMediumTemplateLoader {
             internal object LoadDataTemplate() {
                 Xamarin.Forms.Xaml.RelativeSourceExtension relativeSource = new Xamarin.Forms.Xaml.RelativeSourceExtension();
                 Xamarin.Forms.Xaml.BindingExtension bindingContextBinding = new Xamarin.Forms.Xaml.BindingExtension();
@@ -367,7 +367,7 @@ namespace __XamlGeneratedCode__ {
                 namespaceResolver.Add("ff", "clr-namespace:FFImageLoading.Forms;assembly=FFImageLoading.Forms");
                 namespaceResolver.Add("dt", "clr-namespace:TalveTia.DataTemplates");
                 namespaceResolver.Add("ef", "clr-namespace:AiForms.Effects;assembly=AiForms.Effects");
-                serviceProvider.Add(typeof(Xamarin.Forms.Xaml.IXamlTypeResolver), new Xamarin.Forms.Xaml.Internals.XamlTypeResolver(namespaceResolver, typeof(g).GetTypeInfo().Assembly));
+                serviceProvider.Add(typeof(Xamarin.Forms.Xaml.IXamlTypeResolver), new Xamarin.Forms.Xaml.Internals.XamlTypeResolver(namespaceResolver, typeof(ProductMediumTemplateLoader).GetTypeInfo().Assembly));
                 serviceProvider.Add(typeof(Xamarin.Forms.Xaml.IXmlLineInfoProvider), new Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new Xamarin.Forms.Xaml.XmlLineInfo(line, column)));
                 return serviceProvider;
             }

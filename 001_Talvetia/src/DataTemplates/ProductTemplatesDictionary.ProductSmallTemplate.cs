@@ -5,10 +5,10 @@ using TalveTia.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace __XamlGeneratedCode__ {
+namespace TalveTia.DataTemplates {
 
-	public partial class __Type6e3f8428770a41ab9a80a52425abbd27 : global::Xamarin.Forms.ResourceDictionary {
-		private sealed partial class h
+	public partial class ProductTemplatesDictionary : global::Xamarin.Forms.ResourceDictionary {
+		private sealed partial class ProductSmallTemplateLoader
 		{
 			internal object LoadDataTemplate()
 			{

@@ -1,21 +1,21 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-[assembly: XamlResourceId("TalveTia.DataTemplates.ProductTemplatesDictionary.xaml", "DataTemplates/ProductTemplatesDictionary.xaml", typeof(__XamlGeneratedCode__.__Type6e3f8428770a41ab9a80a52425abbd27))]
-namespace __XamlGeneratedCode__
+[assembly: XamlResourceId("TalveTia.DataTemplates.ProductTemplatesDictionary.xaml", "DataTemplates/ProductTemplatesDictionary.xaml", typeof(TalveTia.DataTemplates.ProductTemplatesDictionary))]
+namespace TalveTia.DataTemplates
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class __Type6e3f8428770a41ab9a80a52425abbd27 : ResourceDictionary
+    public partial class ProductTemplatesDictionary : ResourceDictionary
     {
-        public __Type6e3f8428770a41ab9a80a52425abbd27()
+        public ProductTemplatesDictionary()
         {
             InitializeComponent();
         }
 
-        partial class f { internal object[] parentValues; internal object root; }
-        partial class g { internal object[] parentValues; internal object root; }
-        partial class h { internal object[] parentValues; internal object root; }
-        partial class k { internal object[] parentValues; internal object root; }
-        partial class ProductCardTemplate { internal object[] parentValues; internal object root; }
+        partial class ProductBigTemplateLoader { internal object[] parentValues; internal object root; }
+        partial class ProductMediumTemplateLoader { internal object[] parentValues; internal object root; }
+        partial class ProductSmallTemplateLoader { internal object[] parentValues; internal object root; }
+        partial class ProductEshopSmallTemplateLoader { internal object[] parentValues; internal object root; }
+        partial class ProductEshopMediumTemplateLoader { internal object[] parentValues; internal object root; }
     }
 }
