@@ -131,59 +131,59 @@ namespace UXForms
             var cornerRadius = CornerRadius * UXView.Density;
             var corners = CornerToRound;
             
-            var topleft = BorderWidth / 2f;
-            var bottomLeft = BorderWidth / 2f;
-            var topRight = args.Info.Width - BorderWidth / 2f;
-            var bottomRight = args.Info.Height - BorderWidth / 2f;
+            var left = BorderWidth / 2f;
+            var top = BorderWidth / 2f;
+            var right = args.Info.Width - BorderWidth / 2f;
+            var bottom = args.Info.Height - BorderWidth / 2f;
             var path = new SKPath();
 
             // Top side
-            path.MoveTo(topleft + cornerRadius, bottomLeft);
+            path.MoveTo(left + cornerRadius, top);
             if ((int)corners % 3 == 0) // Top Right corner is rounded
             {
-                path.LineTo(topRight - cornerRadius, bottomLeft);
-                path.CubicTo(topRight - cornerRadius, bottomLeft, topRight, bottomLeft, topRight, bottomLeft + cornerRadius);
+                path.LineTo(right - cornerRadius, top);
+                path.CubicTo(right - cornerRadius, top, right, top, right, top + cornerRadius);
             }
             else
             {
-                path.LineTo(topRight, bottomLeft);
-                path.LineTo(topRight, bottomLeft + cornerRadius);
+                path.LineTo(right, top);
+                path.LineTo(right, top + cornerRadius);
             }
 
             // right side
             if ((int)corners % 5 == 0) // Bottom Right is rounded
             {
-                path.LineTo(topRight, bottomRight - cornerRadius);
-                path.CubicTo(topRight, bottomRight - cornerRadius, topRight, bottomRight, topRight - cornerRadius, bottomRight);
+                path.LineTo(right, bottom - cornerRadius);
+                path.CubicTo(right, bottom - cornerRadius, right, bottom, right - cornerRadius, bottom);
             }
             else
             {
-                path.LineTo(topRight, bottomRight);
-                path.LineTo(topRight - cornerRadius, bottomRight);
+                path.LineTo(right, bottom);
+                path.LineTo(right - cornerRadius, bottom);
             }
 
             // bottom side
             if ((int)corners % 7 == 0) // Bottom Left corner is rounded
             {
-                path.LineTo(topleft + cornerRadius, bottomRight);
-                path.CubicTo(topleft + cornerRadius, bottomRight, topleft, bottomRight, topleft, bottomRight - cornerRadius);
+                path.LineTo(left + cornerRadius, bottom);
+                path.CubicTo(left + cornerRadius, bottom, left, bottom, left, bottom - cornerRadius);
             }
             else
             {
-                path.LineTo(topleft, bottomRight);
-                path.LineTo(topleft, bottomRight - cornerRadius);
+                path.LineTo(left, bottom);
+                path.LineTo(left, bottom - cornerRadius);
             }
 
             // left side
             if ((int)corners % 2 == 0) // Top Left corner is rounded
             {
-                path.LineTo(topleft, bottomLeft + cornerRadius);
-                path.CubicTo(topleft, bottomLeft + cornerRadius, topleft, bottomLeft, topleft + cornerRadius, bottomLeft);
+                path.LineTo(left, top + cornerRadius);
+                path.CubicTo(left, top + cornerRadius, left, top, left + cornerRadius, top);
             }
             else
             {
-                path.LineTo(topleft, bottomLeft);
-                path.LineTo(topleft + cornerRadius, bottomLeft);
+                path.LineTo(left, top);
+                path.LineTo(left + cornerRadius, top);
             }
 
             BackgroundPath = path;
@@ -194,10 +194,10 @@ namespace UXForms
         protected override void OnParentSet()
         {
             base.OnParentSet();
-            var p = Parent as View;
-            if (p != null && RelativeSize != -1 && p.Width >= 0)
+            var parent = Parent as View;
+            if (parent != null && RelativeSize != -1 && parent.Width >= 0)
             {
-                this.WidthRequest = p.Width * RelativeSize;
+                this.WidthRequest = parent.Width * RelativeSize;
             }
         }
 

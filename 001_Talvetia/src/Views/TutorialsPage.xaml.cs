@@ -49,18 +49,18 @@ namespace TalveTia.Views
 
         private async void TutorialsPage_MediaOpened(object sender, EventArgs e)
         {
-            var me = sender as MediaElement;
-            if(me == null)
+            var media = sender as MediaElement;
+            if(media == null)
             {
                 return;
             }
-            if(me.StyleId != "first")
+            if(media.StyleId != "first")
             {
-                while(me.CurrentState != MediaElementState.Playing)
+                while(media.CurrentState != MediaElementState.Playing)
                 {
                     await Task.Delay(250);
                 }
-                me.Stop();
+                media.Stop();
             }
         }
 

@@ -39,19 +39,19 @@ namespace TalveTia.Droid.CustomRenderers
             {
                 View view = inflater.Inflate(Resource.Layout.infowindow, null);
 
-                var tmp = marker?.Snippet?.Split('§');
+                var snippetParts = marker?.Snippet?.Split('§');
 
                 string phoneNumber = null;
                 string address = null;
 
-                if (tmp != null && tmp.Length > 0)
+                if (snippetParts != null && snippetParts.Length > 0)
                 {
-                    phoneNumber = tmp[0];
+                    phoneNumber = snippetParts[0];
                 }
 
-                if (tmp != null && tmp.Length > 1)
+                if (snippetParts != null && snippetParts.Length > 1)
                 {
-                    address = tmp[1];
+                    address = snippetParts[1];
                 }
 
                 var titleTextView = view.FindViewById<TextView>(Resource.Id.titoloTextView);

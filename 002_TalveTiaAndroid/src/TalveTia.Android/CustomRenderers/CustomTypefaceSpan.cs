@@ -9,16 +9,16 @@ namespace TalveTia.Droid.CustomRenderers
    internal class CustomTypefaceSpan : TypefaceSpan
     {
         private string fontFamily;
-        private object p;
+        private Typeface typeface;
 
-        public CustomTypefaceSpan(string fontFamily, object p) : base(fontFamily)
+        public CustomTypefaceSpan(string fontFamily, Typeface typeface) : base(fontFamily)
         {
             this.fontFamily = fontFamily;
-            this.p = p;
+            this.typeface = typeface;
         }
 
-        public override void UpdateDrawState(TextPaint ds) => ds.SetTypeface(Typeface.Create((Typeface)p, ds.Typeface?.Style ?? TypefaceStyle.Normal));
+        public override void UpdateDrawState(TextPaint ds) => ds.SetTypeface(Typeface.Create(typeface, ds.Typeface?.Style ?? TypefaceStyle.Normal));
 
-        public override void UpdateMeasureState(TextPaint paint) => paint.SetTypeface(Typeface.Create((Typeface)p, paint.Typeface?.Style ?? TypefaceStyle.Normal));
+        public override void UpdateMeasureState(TextPaint paint) => paint.SetTypeface(Typeface.Create(typeface, paint.Typeface?.Style ?? TypefaceStyle.Normal));
     }
 }
