@@ -145,7 +145,7 @@ namespace TalveTia.ViewModels
             base.OnNavigatingTo(parameters);
 
             var requestPerm = false;
-            if (Preferences.ContainsKey("AutoLocate"))
+            if (Preferences.ContainsKey(App.AUTO_LOCATE_KEY))
             {
                 requestPerm = await GeolocationManager.HasPermission();
             }
@@ -171,7 +171,7 @@ namespace TalveTia.ViewModels
             {
                 IsGeolocationPopupVisible = true;
             }
-            Preferences.Remove("AutoLocate");
+            Preferences.Remove(App.AUTO_LOCATE_KEY);
         }
 
         protected override void NavigateToLocateAction()

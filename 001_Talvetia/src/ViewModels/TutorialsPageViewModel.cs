@@ -15,7 +15,7 @@ namespace TalveTia.ViewModels
             NavigateCommand = new DelegateCommand(
                 async () => 
                 {
-                    Preferences.Set("SkipTutorial", true);
+                    Preferences.Set(App.SKIP_TUTORIAL_KEY, true);
                     if (GeolocationManager.CurrentLocation == null)
                         await NavigationService.NavigateAsync("/LocateUserPage");
                     else

@@ -23,7 +23,7 @@ namespace TalveTia.Views
 
             InitializeComponent();
             MasterBehavior = MasterBehavior.SplitOnLandscape;
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 IsGestureEnabled = false;
             }
