@@ -6,7 +6,6 @@ namespace TalveTia.DataTemplates {
     
     public partial class ProductTemplatesDictionary : global::Xamarin.Forms.ResourceDictionary {
         
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private void InitializeComponent() {
             ControlTemplate productBigTemplate = new ControlTemplate();
             ((IDataTemplate)productBigTemplate).LoadTemplate = new ProductBigTemplateLoader {

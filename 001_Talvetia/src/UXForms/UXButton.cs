@@ -285,7 +285,7 @@ namespace UXForms
                 Color = Color.DarkGray.ToSKColor().WithAlpha(CircleAlpha),
                 Style = SKPaintStyle.Fill
             };
-            canvas.DrawCircle(new SKPoint(CircleCenter.X * (float)Density, CircleCenter.Y * (float)Density), CircleRadius, paint);
+            canvas.DrawCircle(new SKPoint(CircleCenter.X * Density, CircleCenter.Y * Density), CircleRadius, paint);
         }
 
         private void OverlayAnimation(SKCanvas canvas)

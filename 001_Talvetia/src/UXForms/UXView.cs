@@ -230,7 +230,7 @@ namespace UXForms
         /// <summary>
         /// Identifies the <see cref="CornerRadius"/> dependency property.
         /// </summary>
-        public static BindableProperty CornerRadiusProperty = BindableProperty.Create("CornerRadius", typeof(int), typeof(UXView), (int)0, BindingMode.OneWay,
+        public static BindableProperty CornerRadiusProperty = BindableProperty.Create("CornerRadius", typeof(int), typeof(UXView), 0, BindingMode.OneWay,
             null, (bindable, oldValue, newValue) => (bindable as UXView).m_bgLayer.InvalidateSurface());
 
         /// <summary>
@@ -248,7 +248,7 @@ namespace UXForms
         /// <summary>
         /// Identifies the <see cref="BorderWidth"/> dependency property.
         /// </summary>
-        public static BindableProperty BorderWidthProperty = BindableProperty.Create("BorderWidth", typeof(int), typeof(UXView), (int)0, BindingMode.OneWay,
+        public static BindableProperty BorderWidthProperty = BindableProperty.Create("BorderWidth", typeof(int), typeof(UXView), 0, BindingMode.OneWay,
             null, (bindable, oldValue, newValue) => (bindable as UXView).m_bgLayer.InvalidateSurface());
 
         /// <summary>

@@ -16,12 +16,10 @@ namespace TalveTia.Views
 		private CachedImage productHeaderImage;
 		private ProductsListView list;
 
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
 		private void InitializeComponent()
 		{
-			var resources = new ResourceDictionary();
-			Resources = resources;
-			resources.SetAndLoadSource(new Uri(@"..\DataTemplates\ProductTemplatesDictionary.xaml", UriKind.RelativeOrAbsolute), "DataTemplates/ProductTemplatesDictionary.xaml", typeof(DetailPage).GetTypeInfo().Assembly, new XmlLineInfo(15, 29));
+			Resources = new ResourceDictionary();
+			Resources.SetAndLoadSource(new Uri(@"..\DataTemplates\ProductTemplatesDictionary.xaml", UriKind.RelativeOrAbsolute), "DataTemplates/ProductTemplatesDictionary.xaml", typeof(DetailPage).GetTypeInfo().Assembly, new XmlLineInfo(15, 29));
 
 			page = this;
 			if (StyleId == null)
@@ -62,16 +60,15 @@ namespace TalveTia.Views
 			card.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 			card.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
-			var headerImage = new CachedImage();
-			productHeaderImage = headerImage;
-			if (headerImage.StyleId == null)
+			productHeaderImage = new CachedImage();
+			if (productHeaderImage.StyleId == null)
 			{
-				headerImage.StyleId = "productHeaderImage";
+				productHeaderImage.StyleId = "productHeaderImage";
 			}
-			headerImage.SetBinding(VisualElement.HeightRequestProperty, new Binding("Width", BindingMode.OneWay, (IValueConverter)FindResource("multiply"), "0.6", source: headerImage));
-			headerImage.SetBinding(CachedImage.SourceProperty, "Product.ImageUrl");
-			headerImage.Aspect = Aspect.AspectFill;
-			card.Children.Add(headerImage);
+			productHeaderImage.SetBinding(VisualElement.HeightRequestProperty, new Binding("Width", BindingMode.OneWay, (IValueConverter)FindResource("multiply"), "0.6", source: productHeaderImage));
+			productHeaderImage.SetBinding(CachedImage.SourceProperty, "Product.ImageUrl");
+			productHeaderImage.Aspect = Aspect.AspectFill;
+			card.Children.Add(productHeaderImage);
 
 			var discountFlag = new CachedImage
 			{
@@ -398,20 +395,19 @@ namespace TalveTia.Views
 			root.Children.Add(scroll);
 
 			// Products list tab
-			var productsList = new ProductsListView();
-			list = productsList;
-			if (productsList.StyleId == null)
+			list = new ProductsListView();
+			if (list.StyleId == null)
 			{
-				productsList.StyleId = "list";
+				list.StyleId = "list";
 			}
-			AbsoluteLayout.SetLayoutBounds(productsList, new Rectangle(0, 0, 1, 1));
-			AbsoluteLayout.SetLayoutFlags(productsList, AbsoluteLayoutFlags.All);
-			productsList.Margin = new Thickness(5, 50, 5, 0);
-			productsList.SetBinding(ProductsListView.ProductsListProperty, "ShownProducts");
-			productsList.ItemTemplate = (DataTemplate)FindResource("productTemplateSelector");
-			productsList.SetBinding(ListView.HeaderProperty, new Binding("."));
-			productsList.SetBinding(VisualElement.IsVisibleProperty, new Binding("SelectedTab", converter: (IValueConverter)FindResource("stringComparer"), converterParameter: "1"));
-			productsList.HeaderTemplate = new DataTemplate(() =>
+			AbsoluteLayout.SetLayoutBounds(list, new Rectangle(0, 0, 1, 1));
+			AbsoluteLayout.SetLayoutFlags(list, AbsoluteLayoutFlags.All);
+			list.Margin = new Thickness(5, 50, 5, 0);
+			list.SetBinding(ProductsListView.ProductsListProperty, "ShownProducts");
+			list.ItemTemplate = (DataTemplate)FindResource("productTemplateSelector");
+			list.SetBinding(ListView.HeaderProperty, new Binding("."));
+			list.SetBinding(VisualElement.IsVisibleProperty, new Binding("SelectedTab", converter: (IValueConverter)FindResource("stringComparer"), converterParameter: "1"));
+			list.HeaderTemplate = new DataTemplate(() =>
 			{
 				// the producer card: Views/DetailPageProducerCard.xaml
 				using (var reader = new System.IO.StreamReader(typeof(DetailPage).Assembly.GetManifestResourceStream("Views/DetailPageProducerCard.xaml")))
@@ -421,7 +417,7 @@ namespace TalveTia.Views
 					return producerCard;
 				}
 			});
-			root.Children.Add(productsList);
+			root.Children.Add(list);
 
 			// Tab selector
 			var tabsBar = new StackLayout { BackgroundColor = Color.White };

@@ -81,7 +81,7 @@ namespace TalveTia.Controls.ProductCells
 				Text = text,
 				TextColor = Color.White,
 				FontSize = textSize,
-				FontFamily = (string)(App.Current.Resources["NormalFont"] as OnPlatform<string>),
+				FontFamily = App.Current.Resources["NormalFont"] as OnPlatform<string>,
 				HorizontalTextAlignment = TextAlignment.Center,
 				VerticalTextAlignment = TextAlignment.Center,
 			};

@@ -36,7 +36,7 @@ namespace TalveTia.Controls.ProductCells
 				VerticalOptions = LayoutOptions.FillAndExpand,
 				FontSize = 25,
 				TextColor = Color.White,
-				FontFamily = (string)(App.Current.Resources["BoldFont"] as OnPlatform<string>),
+				FontFamily = App.Current.Resources["BoldFont"] as OnPlatform<string>,
 				BindingContext = this
 			};
 			discountLabel.SetBinding(Label.TextProperty, "Product.Product.Discount", stringFormat: "-{0:G}");
@@ -50,7 +50,7 @@ namespace TalveTia.Controls.ProductCells
 				FontSize = 14,
 				Text = "%",
 				TextColor = Color.White,
-				FontFamily = (string)(App.Current.Resources["NormalFont"] as OnPlatform<string>)
+				FontFamily = App.Current.Resources["NormalFont"] as OnPlatform<string>
 			};
 
 			StackLayout PercentLayout = new StackLayout()
@@ -81,7 +81,7 @@ namespace TalveTia.Controls.ProductCells
 
 			Label name = new Label()
 			{
-				FontFamily = (string)(App.Current.Resources["BoldFont"] as OnPlatform<string>),
+				FontFamily = App.Current.Resources["BoldFont"] as OnPlatform<string>,
 				TextColor = Color.Black,
 				FontSize = 14,
 				LineBreakMode = LineBreakMode.TailTruncation,

@@ -34,7 +34,7 @@ namespace TalveTia.Controls.ProductCells
 
 			Label name = new Label()
 			{
-				FontFamily = (string)(App.Current.Resources["BoldFont"] as OnPlatform<string>),
+				FontFamily = App.Current.Resources["BoldFont"] as OnPlatform<string>,
 				TextColor = Color.Black,
 				FontSize = 14,
 				LineBreakMode = LineBreakMode.TailTruncation,
