@@ -11,7 +11,7 @@ using Xunit;
 
 namespace TalveTia.Tests
 {
-    // Issue 6: the products page, card actions, product and producer details, sharing, favourites and banner ads.
+    // The products page, card actions, product and producer details, sharing, favourites and banner ads.
     public class ProductJobsTests
     {
         // The names appear on the screen in this order.
