@@ -46,14 +46,14 @@ namespace TalveTia.DataTemplates {
             }.LoadDataTemplate;
             this.Add("productEshopSmallTemplate", productEshopSmallTemplate);
 
-            ControlTemplateConverter resource1 = new ControlTemplateConverter();
-            resource1.ProductBigTemplate = productBigTemplate;
-            resource1.ProductMediumTemplate = productMediumTemplate;
-            resource1.ProductSmallTemplate = productSmallTemplate;
-            resource1.ProductEshopBigTemplate = productEshopBigTemplate;
-            resource1.ProductEshopMediumTemplate = productEshopMediumTemplate;
-            resource1.ProductEshopSmallTemplate = productEshopSmallTemplate;
-            this.Add("cnvControlTemplate", resource1);
+            ControlTemplateConverter controlTemplateConverter = new ControlTemplateConverter();
+            controlTemplateConverter.ProductBigTemplate = productBigTemplate;
+            controlTemplateConverter.ProductMediumTemplate = productMediumTemplate;
+            controlTemplateConverter.ProductSmallTemplate = productSmallTemplate;
+            controlTemplateConverter.ProductEshopBigTemplate = productEshopBigTemplate;
+            controlTemplateConverter.ProductEshopMediumTemplate = productEshopMediumTemplate;
+            controlTemplateConverter.ProductEshopSmallTemplate = productEshopSmallTemplate;
+            this.Add("cnvControlTemplate", controlTemplateConverter);
 
             DataTemplate singleCell = new DataTemplate();
             ((IDataTemplate)singleCell).LoadTemplate = LoadSingleProductCell;
@@ -63,10 +63,10 @@ namespace TalveTia.DataTemplates {
             ((IDataTemplate)doubleCell).LoadTemplate = LoadProductPairCell;
             this.Add("doubleCell", doubleCell);
 
-            ProductTemplateSelector resource2 = new ProductTemplateSelector();
-            resource2.SingleViewCell = singleCell;
-            resource2.DoubleViewCell = doubleCell;
-            this.Add("productTemplateSelector", resource2);
+            ProductTemplateSelector productTemplateSelector = new ProductTemplateSelector();
+            productTemplateSelector.SingleViewCell = singleCell;
+            productTemplateSelector.DoubleViewCell = doubleCell;
+            this.Add("productTemplateSelector", productTemplateSelector);
         }
     }
 }
