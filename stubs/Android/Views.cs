@@ -95,6 +95,7 @@ namespace Android.Views
         public float GetY() => _y;
         public void OffsetLocation(float deltaX, float deltaY) { _x += deltaX; _y += deltaY; }
         public static MotionEvent Obtain(MotionEvent other) => (MotionEvent)other.MemberwiseClone();
+        public void Recycle() { } // no pool here: a copy is left to the garbage collector
     }
 
     public class LayoutInflater : Java.Lang.Object

@@ -164,6 +164,7 @@ namespace TalveTia.Droid.CustomRenderers
                 var copiedEvent = MotionEvent.Obtain(e);
                 copiedEvent.OffsetLocation((-point.X + infoWindow.Width / 2), (-point.Y + (3 * (infoWindow.Height / 2))));
                 isInfoWindowShown = infoWindow.DispatchTouchEvent(copiedEvent);
+                copiedEvent.Recycle();
             }
 
             if (isInfoWindowShown)
