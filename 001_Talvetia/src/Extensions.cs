@@ -47,7 +47,7 @@ namespace TalveTia
 
             // Try to fit pins into a large circle
 
-            var distance = 7958.75 * Math.Asin(Math.Min(1, Math.Sqrt((Math.Pow(Math.Sin((DiffRadian(minLat, maxLat)) / 2.0), 2.0) + Math.Cos(ToRadian(minLat)) * Math.Cos(ToRadian(maxLat)) * Math.Pow(Math.Sin(DiffRadian(minLon, maxLon) / 2), 2.0)))));
+            var distance = 2 * EarthRadiusInKilometers * Math.Asin(Math.Min(1, Math.Sqrt((Math.Pow(Math.Sin((DiffRadian(minLat, maxLat)) / 2.0), 2.0) + Math.Cos(ToRadian(minLat)) * Math.Cos(ToRadian(maxLat)) * Math.Pow(Math.Sin(DiffRadian(minLon, maxLon) / 2), 2.0)))));
 
             Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
             {

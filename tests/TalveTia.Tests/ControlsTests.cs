@@ -57,7 +57,13 @@ namespace TalveTia.Tests
                 return (h, e);
             });
             Assert.Equal(50, half.WidthRequest);
+            Assert.Equal(50, half.ColumnDefinitions.Single().Width.Value);
             Assert.Equal(-1, early.WidthRequest);
+            // The border width is kept in dp and drawn at the phone's density.
+            UiThread.Current.Invoke(() => { UXView.Density = 2; view.BorderWidth = 3; });
+            Assert.Equal(3, view.BorderWidth);
+            Assert.Equal(SKColors.Blue, Pixel(view, 5, 30));
+            UiThread.Current.Invoke(() => UXView.Density = 1);
         }
 
         [Fact]
@@ -84,6 +90,11 @@ namespace TalveTia.Tests
             command.RaiseCanExecuteChanged();
             Assert.False(button.IsEnabled);
             canRun = true;
+            command.RaiseCanExecuteChanged();
+            Assert.True(button.IsEnabled);
+            // A newly bound command takes over: the first one no longer sets the enabled state.
+            Ui(() => button.BindingContext = new { Go = new DelegateCommand<string>(s => { }) });
+            canRun = false;
             command.RaiseCanExecuteChanged();
             Assert.True(button.IsEnabled);
         }

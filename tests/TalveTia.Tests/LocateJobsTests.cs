@@ -1,5 +1,7 @@
 using TalveTia.Device;
 using TalveTia.Utils;
+using TalveTia.ViewModels;
+using TalveTia.Views;
 using Xamarin.Forms.Internals;
 using Xunit;
 
@@ -80,6 +82,11 @@ namespace TalveTia.Tests
             var screen = phone.Send("tap SI");
             Assert.StartsWith("[UDINE]", screen);
             Assert.Contains("ORDINA PER:", screen);
+            // A page whose view model is taken away, as when it is destroyed, stops following it.
+            var page = UiThread.Current.Invoke(() => new LocateUserPage());
+            var first = (LocateUserPageViewModel)page.BindingContext;
+            UiThread.Current.Invoke(() => page.BindingContext = null);
+            UiThread.Current.Invoke(() => first.ClickedPoint = new Location { Latitude = 46.07, Longitude = 13.24 });
         }
 
         [Fact]

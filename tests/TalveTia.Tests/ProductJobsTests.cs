@@ -5,6 +5,8 @@ using System.Reflection;
 using Prism;
 using TalveTia.Device;
 using TalveTia.Interfaces;
+using TalveTia.Utils;
+using TalveTia.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
@@ -61,6 +63,11 @@ namespace TalveTia.Tests
             phone.Send("tap Naviga");
             phone.Send("tap Compra");
             Assert.Equal(new[] { "uri: tel:+39 0422 000002", "map: 45.6669, 12.243 Cantina del Piave", "uri: https://cantinadelpiave.example/shop" }, phone.Opened);
+            // Buying from a producer without an e-shop ends quietly, without crashing the app.
+            var vm = UiThread.Current.Invoke(() => (ProductsViewerViewModel)Application.CurrentPageOf(Application.Current).BindingContext);
+            UiThread.Current.Invoke(() => vm.OpenEshopCommand.Execute("1"));
+            phone.Idle();
+            Assert.Null(UiThread.Current.LastError);
             var screen = new Phone(DeviceHost.DataDirectory).Start();
             Assert.Equal(1, screen.Split('\n').Count(l => l.Contains("preferred_rgb")));
         }
@@ -174,6 +181,8 @@ namespace TalveTia.Tests
             var first = phone.Start().Split('\n').Single(l => l.Contains("/ads/"));
             var next = phone.Send("tap MIELE DI ACACIA").Split('\n').Single(l => l.Contains("/ads/"));
             Assert.NotEqual(first, next);
+            // Once the list is loaded, banners start from its first ad.
+            Assert.Equal(101, new AdManager().GetBannerAd().Result.Id);
             phone.Send("tap /ads/");
             Assert.StartsWith("uri: https://example.org/", Assert.Single(phone.Opened));
         }

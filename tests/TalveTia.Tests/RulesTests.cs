@@ -153,5 +153,21 @@ namespace TalveTia.Tests
             Assert.Equal(expected, properties.Single(p => p.GetValue(converter) == chosen).Name);
             Assert.Null(Convert(converter, null));
         }
+
+        [Fact]
+        public void SearchTagsKeepNoEmptyWords()
+        {
+            MetaDataManager.CollectTagsFromText("Montasio, stagionato.");
+            Assert.DoesNotContain("", MetaDataManager.Tags);
+        }
+
+        [Fact]
+        public void RecenterSpansThePinsInKilometers()
+        {
+            var map = new Xamarin.Forms.GoogleMaps.Map();
+            map.Recenter(new List<Xamarin.Forms.GoogleMaps.Position> { new(46.0626, 13.2357), new(45.6296, 12.2430) });
+            UiThread.Current?.Invoke(() => { }); // the move is queued on the UI thread
+            Assert.Equal(91, Math.Round(map.VisibleRegion.Radius.Meters / 1000)); // Udine to Roncade
+        }
     }
 }

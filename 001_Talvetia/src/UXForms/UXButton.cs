@@ -51,10 +51,11 @@ namespace UXForms
                  };
                 
                 if (oldCommand != null)
-                    oldCommand.CanExecuteChanged -= handler;
+                    oldCommand.CanExecuteChanged -= tappable.m_canExecuteChangedHandler;
                 if (newCommand == null)
                     return;
 
+                tappable.m_canExecuteChangedHandler = handler;
                 newCommand.CanExecuteChanged += handler;
                 handler(null, null);
 
@@ -81,6 +82,7 @@ namespace UXForms
         #endregion
 
         private bool m_isPressed = false;
+        private EventHandler m_canExecuteChangedHandler;
 
         protected SKCanvasView m_animationLayer;
         private float m_circleRadius;
@@ -280,7 +282,7 @@ namespace UXForms
             if (CircleCenter.IsEmpty)
                 return;
             
-            var paint = new SKPaint
+            using var paint = new SKPaint
             {
                 Color = Color.DarkGray.ToSKColor().WithAlpha(CircleAlpha),
                 Style = SKPaintStyle.Fill
@@ -290,7 +292,7 @@ namespace UXForms
 
         private void OverlayAnimation(SKCanvas canvas)
         {
-            var paint = new SKPaint
+            using var paint = new SKPaint
             {
                 Color = Color.DarkGray.ToSKColor().WithAlpha(OverlayAlpha),
                 Style = SKPaintStyle.Fill

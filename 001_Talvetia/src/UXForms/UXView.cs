@@ -87,7 +87,7 @@ namespace UXForms
         public int BorderWidth
         {
             get => (int)GetValue(BorderWidthProperty);
-            set => SetValue(BorderWidthProperty, (int)(value * Density));
+            set => SetValue(BorderWidthProperty, value);
         }
 
         /// <summary>
@@ -98,6 +98,24 @@ namespace UXForms
         {
             get => (Corner)GetValue(CornerToRoundProperty);
             set => SetValue(CornerToRoundProperty, value);
+        }
+
+        /// <summary>
+        /// Gets or sets the width of the view's column.
+        /// </summary>
+        public new double WidthRequest
+        {
+            get => (double)GetValue(WidthRequestProperty);
+            set => SetValue(WidthRequestProperty, value);
+        }
+
+        /// <summary>
+        /// Gets or sets the height of the view's row.
+        /// </summary>
+        public new double HeightRequest
+        {
+            get => (double)GetValue(HeightRequestProperty);
+            set => SetValue(HeightRequestProperty, value);
         }
 
         protected SKPath BackgroundPath { get; set; }
@@ -117,24 +135,25 @@ namespace UXForms
         {
             var canvas = args.Surface.Canvas;
             canvas.Clear();
-            var paintFill = new SKPaint
+            var borderWidth = BorderWidth * Density;
+            using var paintFill = new SKPaint
             {
                 Color = BackgroundColor.ToSKColor(),
                 Style = SKPaintStyle.Fill
             };
-            var paintStroke = new SKPaint
+            using var paintStroke = new SKPaint
             {
                 Color = BorderColor.ToSKColor(),
                 Style = SKPaintStyle.Stroke,
-                StrokeWidth = BorderWidth
+                StrokeWidth = borderWidth
             };
             var cornerRadius = CornerRadius * UXView.Density;
             var corners = CornerToRound;
             
-            var left = BorderWidth / 2f;
-            var top = BorderWidth / 2f;
-            var right = args.Info.Width - BorderWidth / 2f;
-            var bottom = args.Info.Height - BorderWidth / 2f;
+            var left = borderWidth / 2f;
+            var top = borderWidth / 2f;
+            var right = args.Info.Width - borderWidth / 2f;
+            var bottom = args.Info.Height - borderWidth / 2f;
             var path = new SKPath();
 
             // Top side
@@ -186,6 +205,7 @@ namespace UXForms
                 path.LineTo(left + cornerRadius, top);
             }
 
+            BackgroundPath?.Dispose();
             BackgroundPath = path;
             canvas.DrawPath(path, paintFill);
             canvas.DrawPath(path, paintStroke);

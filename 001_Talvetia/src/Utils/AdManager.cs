@@ -54,7 +54,7 @@ namespace TalveTia.Utils
             }
             finally
             {
-                _adIndex = 0;
+                _adIndex = -1;
             }
         }
     }

@@ -25,7 +25,7 @@ namespace TalveTia.Utils
         public static void CollectTagsFromText(string text)
         {
             if (text == null) return;
-            var newTags = text.ToLower().Split(' ', '.', ',', ';')
+            var newTags = text.ToLower().Split(new[] { ' ', '.', ',', ';' }, StringSplitOptions.RemoveEmptyEntries)
                 .Except(_prepositions).Except(_conjunctions);
             _tags = _tags.Union(newTags).ToList();
         }

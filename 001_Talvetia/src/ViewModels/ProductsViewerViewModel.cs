@@ -68,6 +68,7 @@ namespace TalveTia.ViewModels
                     GoogleAnalytics.Current.Tracker.SendEvent("Producer", "Eshop", producer.Name ?? "", producer.IdLong);
                     await Task.Run(() => Device.OpenUri(new Uri(producer.EShopPage)));
                 }
+                catch { }
                 finally
                 {
                     IsBusy = false;

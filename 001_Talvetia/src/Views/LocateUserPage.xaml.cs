@@ -23,6 +23,8 @@ namespace TalveTia.Views
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
+            if (_viewModel != null)
+                _viewModel.PropertyChanged -= OnVMPropertyChanged;
             _viewModel = BindingContext as LocateUserPageViewModel;
             if (_viewModel == null)
                 return;

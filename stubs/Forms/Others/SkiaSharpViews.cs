@@ -52,7 +52,7 @@ namespace SkiaSharp.Views.Forms
                     if (e is VisualElement v && request(v) > 0) return request(v);
                 return actual > 0 ? actual : 1;
             }
-            var info = new SKImageInfo((int)Math.Ceiling(Size(v => v.WidthRequest, Width)), (int)Math.Ceiling(Size(v => v.HeightRequest, Height)));
+            var info = new SKImageInfo((int)Math.Ceiling(Size(v => v.SizeRequest.Width, Width)), (int)Math.Ceiling(Size(v => v.SizeRequest.Height, Height)));
             SetValueCore(WidthProperty, (double)info.Width, Origin.Style); // laid out at the size it paints
             SetValueCore(HeightProperty, (double)info.Height, Origin.Style);
             using var surface = SKSurface.Create(info);

@@ -140,6 +140,7 @@ namespace Xamarin.Forms
         public IVisual Visual { get => (IVisual)GetValue(VisualProperty); set => SetValue(VisualProperty, value); }
 
         // No layout pass: a view gets its WidthRequest (or the screen's width, 360) when it joins a page.
+        internal virtual (double Width, double Height) SizeRequest => (WidthRequest, HeightRequest);
         public double Width => (double)GetValue(WidthProperty);
         public double Height => (double)GetValue(HeightProperty);
         public Rectangle Bounds => new Rectangle(0, 0, Width, Height);
@@ -208,9 +209,9 @@ namespace Xamarin.Forms
             }
             if (Width < 0 && (this is View || this is Page))
             {
-                var w = WidthRequest >= 0 ? WidthRequest : (Parent as VisualElement)?.Width >= 0 ? ((VisualElement)Parent).Width : 360;
+                var w = SizeRequest.Width >= 0 ? SizeRequest.Width : (Parent as VisualElement)?.Width >= 0 ? ((VisualElement)Parent).Width : 360;
                 SetValueCore(WidthProperty, w, Origin.Style);
-                if (HeightRequest >= 0) SetValueCore(HeightProperty, HeightRequest, Origin.Style);
+                if (SizeRequest.Height >= 0) SetValueCore(HeightProperty, SizeRequest.Height, Origin.Style);
             }
         }
 

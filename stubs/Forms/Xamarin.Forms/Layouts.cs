@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Forms: layouts (Layout, Layout<T>, StackLayout, Grid with its definitions and attached
-// properties, AbsoluteLayout, ScrollView, Frame). No measuring: children are kept in order as logical children.
+// properties, AbsoluteLayout, ScrollView, Frame). No measuring: children are kept in order as logical children
+// (a grid with only absolute columns or rows asks for their sum).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -139,6 +140,13 @@ namespace Xamarin.Forms
         public ColumnDefinitionCollection ColumnDefinitions { get => (ColumnDefinitionCollection)GetValue(ColumnDefinitionsProperty); set => SetValue(ColumnDefinitionsProperty, value); }
 
         internal override ElementCollection<View> CreateChildren() => new GridElementCollection(this);
+
+        // Without a size request, a grid whose columns (rows) all have absolute sizes asks for their sum.
+        internal override (double Width, double Height) SizeRequest => (WidthRequest >= 0 ? WidthRequest : Absolute(ColumnDefinitions.Select(c => c.Width)),
+            HeightRequest >= 0 ? HeightRequest : Absolute(RowDefinitions.Select(r => r.Height)));
+
+        private static double Absolute(IEnumerable<GridLength> lengths) =>
+            lengths.Any() && lengths.All(l => l.GridUnitType == GridUnitType.Absolute) ? lengths.Sum(l => l.Value) : -1;
 
         public new IGridList<View> Children => (IGridList<View>)base.Children;
 
