@@ -139,7 +139,7 @@ namespace Xamarin.Forms
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
         public IVisual Visual { get => (IVisual)GetValue(VisualProperty); set => SetValue(VisualProperty, value); }
 
-        // No layout pass: a view gets its WidthRequest (or the screen's width, 360) when it joins a page.
+        // No layout pass: a view gets its size request (or the parent's width, else the screen's, 360) when it joins a page.
         internal virtual (double Width, double Height) SizeRequest => (WidthRequest, HeightRequest);
         public double Width => (double)GetValue(WidthProperty);
         public double Height => (double)GetValue(HeightProperty);
